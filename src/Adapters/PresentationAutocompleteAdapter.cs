@@ -1,0 +1,99 @@
+using Android.Content;
+using Android.Graphics;
+using Android.Text;
+using Android.Views;
+using Android.Widget;
+using Conference.Shared.Model;
+using System.Collections.Generic;
+
+namespace Conference.Adapters
+{
+    /// <summary>
+    /// Adapter for an autocomplete dropdown; rows come from Matches, which the filter fills, while
+    /// Items holds the full list that filtering reads.
+    /// </summary>
+    public class PresentationAutocompleteAdapter : BaseAdapter<Presentation>, IFilterable
+    {
+        private List<Presentation> presentations;
+        private PresentationFilter filter;
+        private Color defaultColor;
+
+        public List<Presentation> Matches { get; set; }
+
+        public List<Presentation> Items
+        {
+            get { return presentations; }
+            // The filter keeps the list it was given when first created, so a list assigned here
+            // later is not searched by an existing filter.
+            set { presentations = value; NotifyDataSetChanged(); }
+        }
+
+        public PresentationAutocompleteAdapter()
+            : base()
+        {
+            this.presentations = new List<Presentation>();
+            this.defaultColor = Color.ParseColor("#cccccc");
+        }
+
+        public override long GetItemId(int position)
+        {
+            return position;
+        }
+
+        public override Presentation this[int index]
+        {
+            get
+            {
+                return Matches[index];
+            }
+        }
+
+        public override int Count
+        {
+            get
+            {
+                // Matches is null until the first filter result is published, so the dropdown
+                // reports no rows until then.
+                return Matches?.Count ?? 0;
+            }
+        }
+
+        public override View GetView(int position, View convertView, ViewGroup parent)
+        {
+            View view = convertView;
+            if (view == null)
+            {
+                LayoutInflater inflater = (LayoutInflater)parent.Context.GetSystemService(Context.LayoutInflaterService);
+                view = inflater.Inflate(Resource.Layout.dropdown_item, null);
+            }
+
+            Presentation customer = Matches[position];
+            var textView = view.FindViewById<TextView>(Android.Resource.Id.Text1);
+            // Title2 holds the highlighted HTML set by the filter; when it is cleared, the plain
+            // title is shown instead.
+            if (! string.IsNullOrWhiteSpace(customer.Title2) )
+            {
+                textView.TextFormatted = Html.FromHtml(customer.Title2);
+            }
+            else
+            {
+                textView.Text = customer.Title;
+            }
+
+            textView.SetTextColor(defaultColor);
+            return view;
+        }
+
+        public Filter Filter
+        {
+            get
+            {
+                // Created lazily once, capturing the current presentations list reference.
+                if (filter == null)
+                    filter = new PresentationFilter(this, presentations);
+
+                return filter;
+            }
+        }
+    }
+}

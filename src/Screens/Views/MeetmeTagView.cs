@@ -1,0 +1,178 @@
+using System;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Support.V4.Widget;
+using Android.Support.V7.App;
+using Android.Support.V7.Widget;
+using Android.Views;
+using Android.Widget;
+using Conference.Helpers;
+using System.Collections.Generic;
+using Android.Graphics;
+using Android.Support.V4.Content;
+
+namespace Conference.Screens.Views
+{
+    /// <summary>
+    /// Shows up to four selected interest tags as buttons, two per row; tapping one raises
+    /// OnSelectedTag with its TagID.
+    /// </summary>
+    public class MeetmeTagView : LinearLayout
+    {
+        public int DelegateID = -1;
+
+        public delegate void TagSelectedEvntHandler(int tag);
+        public event TagSelectedEvntHandler OnSelectedTag;
+
+        public List<Shared.ViewModel.DelegateTagViewModel> delegateTags;
+        List<Button> tagButtons;
+        int tagCount = 4;
+
+        public LinearLayout tagsView;
+
+        public MeetmeTagView(Context context, Android.Util.IAttributeSet attrs)
+            : base(context, attrs)
+        {
+            // Drawing is enabled here and switched off after the first OnDraw, so only children
+            // are drawn afterwards.
+            SetWillNotDraw(false);
+            tagButtons = new List<Button>();
+        }
+
+        public MeetmeTagView(IntPtr a, Android.Runtime.JniHandleOwnership b)
+            : base(a, b)
+        {
+        }
+
+        protected override void OnFinishInflate()
+        {
+            base.OnFinishInflate();
+            var vto = ViewTreeObserver;
+        }
+
+        protected override void DispatchDraw(Canvas canvas)
+        {
+            base.DispatchDraw(canvas);
+        }
+
+        protected override void OnDraw(Canvas canvas)
+        {
+            base.OnDraw(canvas);
+            SetWillNotDraw(true);
+        }
+
+        /// <summary>
+        /// Creates the fixed four buttons once; call before UpdateTags, which only fills buttons
+        /// already created. Calling it again adds another set of rows.
+        /// </summary>
+        public void DrawUserInteresrs()
+        {
+            Orientation = Orientation.Vertical;
+            this.SetGravity(GravityFlags.Center);
+
+            tagsView = new LinearLayout(Context);
+            tagsView.BaselineAligned = false;
+            tagsView.LayoutParameters = new LinearLayout.LayoutParams(LayoutParams.MatchParent, LayoutParams.WrapContent);
+            tagsView.Orientation = Orientation.Vertical;
+
+            this.AddView(tagsView);
+
+            LinearLayout rowLayout = null;
+
+            for (var i = 0; i < tagCount; i++)
+            {
+                var section = new Button(Context);
+
+                if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                {
+                    section.StateListAnimator = null;
+                }
+
+                section.SetAllCaps(false);
+                section.Id = 100000 + i;
+                // Placeholder Tag until UpdateTags assigns a real TagID, or -1 for an unused slot.
+                section.Tag = 1;
+                var sectionParams = new LinearLayout.LayoutParams(LayoutParams.WrapContent, DimensionHelper.DpToPx(25));
+                sectionParams.SetMargins(0, 0, DimensionHelper.DpToPx(8), 0);
+                section.LayoutParameters = sectionParams;
+                section.SetPadding(DimensionHelper.DpToPx(4), 0, DimensionHelper.DpToPx(4), 0);
+
+                section.SetTextSize(Android.Util.ComplexUnitType.Dip, 14.0f);
+                section.SetBackgroundResource(Resource.Drawable.meetme_tags_bg);
+                section.SetTextColor(this.Resources.GetColor(Resource.Color.profile_interests_selected));
+
+                section.Click += (sender, e) =>
+                {
+
+                    if (OnSelectedTag != null)
+                    {
+                        var btn = (Button)sender;
+                        OnSelectedTag((int)btn.Tag);
+                    }
+                };
+
+                // Even indices start a new row, giving two rows of two for the four buttons.
+                if (((i + 1) % 2) == 1) //this means we start a new row already
+                {
+                    rowLayout = new LinearLayout(Context)
+                    {
+                        BaselineAligned = false
+                    };
+
+                    var rowLayoutParams = new LinearLayout.LayoutParams(LayoutParams.MatchParent, LayoutParams.WrapContent);
+                    rowLayoutParams.SetMargins(0, DimensionHelper.DpToPx(8), 0, 0);
+                    rowLayout.LayoutParameters = rowLayoutParams;
+                    rowLayout.Orientation = Orientation.Horizontal;
+
+                    tagsView.AddView(rowLayout);
+
+                }
+                tagButtons.Add(section);
+                rowLayout.AddView(section);
+            }
+        }
+
+        /// <summary>
+        /// Fills buttons in order with the selected tags; if more than four are selected, the extra
+        /// ones are not shown.
+        /// </summary>
+        public void UpdateTags()
+        {
+            if (delegateTags != null)
+            {
+                var selectedTags = new List<Shared.ViewModel.DelegateTagViewModel>();
+                foreach (var t in delegateTags)
+                {
+                    if (t.Selected)
+                        selectedTags.Add(t);
+                }
+
+                var rows = Math.Ceiling((double)((double)selectedTags.Count / (double)2));
+
+                for (int i = 0; i < tagButtons.Count; i++)
+                {
+                    var tagButton = tagButtons[i];
+
+                    //Set the tags here!
+                        if (tagButtons.Count >= (i+1) && selectedTags.Count >= (i+1))
+                        {
+                            tagButton.Text = selectedTags[i].Name;
+                            tagButton.Tag = selectedTags[i].TagID;
+                            tagButton.Visibility = ViewStates.Visible;
+                        }
+                        else
+                        {
+                            tagButton.Text = "";
+                            tagButton.Tag = -1;
+                            // Invisible rather than Gone so an empty slot still takes space and
+                            // the other buttons keep their places.
+                            tagButton.Visibility = ViewStates.Invisible;
+                        }
+
+                }
+
+            }
+        }
+    }
+}

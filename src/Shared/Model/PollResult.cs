@@ -1,0 +1,17 @@
+using Conference.Shared.Infrastructure;
+using Functions;
+
+namespace Conference.Shared.Model
+{
+    /// <summary>
+    /// Result row for one poll item.
+    /// </summary>
+    public class PollResult : BaseEntity
+    {
+        public int PollResultID { get; set; }
+
+        public string Content { get; set; }
+
+        public int PollItemID { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using Conference.Shared.Infrastructure;
+using Conference.Shared.Model;
+using Functions;
+
+namespace Conference.Shared.Repositories
+{
+    /// <summary>
+    /// Repository for feedback forms with only the shared base operations.
+    /// </summary>
+    public class FeedbackRepository : EntityRepository<Feedback>
+    {
+    }
+}

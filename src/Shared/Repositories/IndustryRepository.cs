@@ -1,0 +1,13 @@
+using Conference.Shared.Infrastructure;
+using Conference.Shared.Model;
+using Functions;
+
+namespace Conference.Shared.Repositories
+{
+    /// <summary>
+    /// Repository for industries; base operations only.
+    /// </summary>
+    public class IndustryRepository : EntityRepository<Industry>
+    {
+    }
+}

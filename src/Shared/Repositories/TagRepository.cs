@@ -1,0 +1,13 @@
+using Conference.Shared.Infrastructure;
+using Conference.Shared.Model;
+using Functions;
+
+namespace Conference.Shared.Repositories
+{
+    /// <summary>
+    /// Repository for tags; base operations only.
+    /// </summary>
+    public class TagRepository : EntityRepository<Tag>
+    {
+    }
+}
