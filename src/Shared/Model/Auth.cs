@@ -1,5 +1,4 @@
 using Conference.Shared.Infrastructure;
-using Functions;
 using Newtonsoft.Json;
 
 namespace Conference.Shared.Model

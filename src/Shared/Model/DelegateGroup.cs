@@ -1,5 +1,4 @@
 using Conference.Shared.Infrastructure;
-using Functions;
 using Newtonsoft.Json;
 using SQLite.Net.Attributes;
 

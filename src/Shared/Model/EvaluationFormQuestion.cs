@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Conference.Shared.Infrastructure;
 using Conference.Shared.Model;
-using Functions;
 using static Conference.Shared.Helpers.EnumsHelper;
 
 namespace Conference.Shared.Model

@@ -1,6 +1,5 @@
 using Conference.Shared.Infrastructure;
 using Conference.Shared.Model;
-using Functions;
 
 namespace Conference.Shared.Model
 {

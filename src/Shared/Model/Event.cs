@@ -1,7 +1,6 @@
 using System;
 using Conference.Shared.Helpers;
 using Conference.Shared.Infrastructure;
-using Functions;
 using Newtonsoft.Json;
 using SQLite.Net.Attributes;
 

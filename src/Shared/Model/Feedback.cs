@@ -1,5 +1,4 @@
 using Conference.Shared.Infrastructure;
-using Functions;
 
 namespace Conference.Shared.Model
 {

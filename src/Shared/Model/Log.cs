@@ -1,7 +1,5 @@
 using System;
 using Conference.Shared.Infrastructure;
-using Common;
-using Functions;
 using Newtonsoft.Json;
 using static Conference.Shared.Helpers.EnumsHelper;
 

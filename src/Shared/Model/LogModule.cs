@@ -1,6 +1,5 @@
 using Conference.Shared.Infrastructure;
 using Conference.Shared.Model;
-using Functions;
 using static Conference.Shared.Helpers.EnumsHelper;
 
 namespace Conference.Shared.Model

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Conference.Shared.Infrastructure;
 using Conference.Shared.Model;
-using Functions;
 using Newtonsoft.Json;
 using SQLite.Net.Attributes;
 using static Conference.Shared.Helpers.EnumsHelper;

@@ -1,8 +1,6 @@
 using System;
 using Conference.Shared.Helpers;
 using Conference.Shared.Infrastructure;
-using Functions;
-using Functions.Common;
 using Newtonsoft.Json;
 using SQLite.Net.Attributes;
 using static Conference.Shared.Helpers.EnumsHelper;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Conference.Shared.Infrastructure;
-using Functions;
 using SQLite.Net.Attributes;
 using static Conference.Shared.Helpers.EnumsHelper;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Conference.Shared.Helpers;
 using Conference.Shared.Infrastructure;
 using Conference.Shared.ViewModel;
-using Functions;
 using Newtonsoft.Json;
 using SQLite.Net.Attributes;
 

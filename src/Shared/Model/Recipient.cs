@@ -1,5 +1,4 @@
 using Conference.Shared.Infrastructure;
-using Functions;
 using Newtonsoft.Json;
 using static Conference.Shared.Helpers.EnumsHelper;
 

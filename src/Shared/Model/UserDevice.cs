@@ -1,5 +1,4 @@
 using Conference.Shared.Infrastructure;
-using Functions;
 using static Conference.Shared.Helpers.EnumsHelper;
 
 namespace Conference.Shared.Model

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Conference.Shared.Infrastructure;
 using Conference.Shared.Model;
-using Functions;
 using SQLite.Net;
 
 namespace Conference.Shared.Repositories

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Conference.Shared.Infrastructure;
 using Conference.Shared.Model;
-using Functions;
 using SQLite.Net;
 
 namespace Conference.Shared.Repositories

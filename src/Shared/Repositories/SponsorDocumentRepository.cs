@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Conference.Shared.Infrastructure;
 using Conference.Shared.Model;
-using Functions;
 
 namespace Conference.Shared.Repositories
 {

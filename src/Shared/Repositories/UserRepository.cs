@@ -1,7 +1,6 @@
 using System.Threading.Tasks;
 using Conference.Shared.Infrastructure;
 using Conference.Shared.Model;
-using Functions;
 
 namespace Conference.Shared.Repositories
 {
