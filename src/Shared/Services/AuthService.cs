@@ -5,6 +5,7 @@ using Conference.Shared.ViewModel;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Conference.Shared.Helpers;
 
 namespace Conference.Shared.Services
 {

@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Thought.vCards;
 using Conference.Shared.ViewModel;
+using Conference.Shared.Helpers;
 
 namespace Conference.Shared.Services
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Conference.Shared.Model;
+using Conference.Shared.Helpers;
 
 namespace Conference.Shared.Services
 {

@@ -5,6 +5,7 @@ using Conference.Shared.Model;
 using Conference.Shared.Repositories;
 using Conference.Shared.ViewModel;
 using System.IO;
+using Conference.Shared.Helpers;
 
 namespace Conference.Shared.Services
 {

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Conference.Client;
 using Conference.Shared.Model;
 using Conference.Shared.Repositories;
+using Conference.Shared.Helpers;
 
 namespace Conference.Shared.Services
 {

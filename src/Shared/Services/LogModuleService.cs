@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using Conference.Shared.Model;
 using Conference.Shared.Repositories;
 using Microsoft.AppCenter.Analytics;
+using Conference.Shared.Helpers;
 
 namespace Conference.Shared.Services
 {

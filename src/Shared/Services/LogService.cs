@@ -1,4 +1,3 @@
-using Conference.Core;
 using Conference.Shared.Infrastructure;
 using Conference.Shared.Model;
 using Conference.Shared.Repositories;
@@ -10,6 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using Conference.Shared.Helpers;
 
 namespace Conference.Shared.Services
 {
@@ -145,6 +145,7 @@ namespace Conference.Shared.Services
                 log.BuildVersion = App.VersionCode;
                 log.Type = LogEnum.Error;
                 log.Tag = tag;
+                log.IsDirty = true;
 
                 // Insert is not awaited; a failure inside the task is not caught by this block.
                 me.logRepo.InsertAsync(log).Forget();
@@ -181,6 +182,7 @@ namespace Conference.Shared.Services
                 log.BuildVersion = App.VersionCode;
                 log.Type = LogEnum.Error;
                 log.Tag = tag;
+                log.IsDirty = true;
 
                 me.logRepo.InsertAsync(log).Forget();
             }

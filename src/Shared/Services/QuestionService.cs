@@ -1,4 +1,3 @@
-using Conference.Client.Interfaces;
 using Conference.Shared.Infrastructure;
 using Conference.Shared.Model;
 using Conference.Shared.Repositories;
@@ -7,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
+using Conference.Shared.Helpers;
 
 namespace Conference.Shared.Services
 {
@@ -43,7 +43,7 @@ namespace Conference.Shared.Services
             }
             using (var client = new ApiClient(connectivityManager))
             {
-                var questions = await client.GetAsync<List<Question>>(URL_QUESTION + "?presentationID=" + presentationId.ToString(), useTokenAuth: true, useCache: false);
+                var questions = await client.GetAsync<List<Question>>(URL_QUESTION + "?presentationID=" + presentationId.ToString(), requiresUserAuth: true, forceRefresh: true);
 
                 return GetQuestionsOrdered(questions);
             }

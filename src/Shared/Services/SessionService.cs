@@ -2,10 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Conference.Client.Interfaces;
 using Conference.Shared.Model;
 using Conference.Shared.Repositories;
-using ModernHttpClient;
+using Conference.Shared.Helpers;
 
 namespace Conference.Shared.Services
 {
@@ -63,7 +62,7 @@ namespace Conference.Shared.Services
                         if (lastSync != null)
                             url += string.Format("?lastChange={0}", lastSync.Value);
 
-                        serverSessions = await client.GetAsync<List<Session>>(url,useTokenAuth: true, useCache: false);
+                        serverSessions = await client.GetAsync<List<Session>>(url,requiresUserAuth: true, forceRefresh: true);
                     }
 
                     var sessions = await SessionRepo.GetItemsAsync();

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Conference.Shared.Model;
 using Conference.Shared.Repositories;
+using Conference.Shared.Helpers;
 
 namespace Conference.Shared.Services
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Conference.Shared.Repositories;
+using Conference.Shared.Helpers;
 
 namespace Conference.Shared.Services
 {

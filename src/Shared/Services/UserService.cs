@@ -6,6 +6,7 @@ using System.Net.Http;
 using Conference.Shared.Model;
 using Conference.Shared.Repositories;
 using Conference.Shared.ViewModel;
+using Conference.Shared.Helpers;
 
 namespace Conference.Shared.Services
 {
@@ -183,6 +184,8 @@ namespace Conference.Shared.Services
                     await UpdateIndustriesIamInterestedAsync(localUser.UserID, serverUser.IndustriesIamInterestedIn);
                 }
 
+                Settings.UserID = localUser.UserID;
+
                 //user has photo path, but maybe user's photo was deleted in admin portal
                 //or photo was changed in admin portal
                 await DownloadPhotoAsync(localUser);
@@ -252,7 +255,7 @@ namespace Conference.Shared.Services
         {
 			using (var client = new ApiClient(connectivityManager))
 			{
-				var success = await client.PutAsync<User>(URL, user);
+				var success = await client.PutAsync<bool>(URL, user);
 
 				// Local tables are only changed after the server accepted the update, so a failed
 				// PUT leaves local data unchanged.
