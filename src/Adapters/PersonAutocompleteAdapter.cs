@@ -9,7 +9,6 @@ using System.Linq;
 using Conference.Shared.Helpers;
 using Conference.Shared.Model;
 using Java.Lang;
-using Conference.Activities;
 using Debug = System.Diagnostics.Debug;
 using Delegate = Conference.Shared.Model.Delegate;
 

@@ -10,7 +10,6 @@ using FFImageLoading.Transformations;
 using Java.Lang;
 using System;
 using System.Collections.Generic;
-using Conference.Shared.Helpers.Interface;
 using Conference.Shared.Helpers;
 using FFImageLoading;
 

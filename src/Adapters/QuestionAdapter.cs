@@ -5,6 +5,7 @@ using Android.Graphics.Drawables;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
+using Conference.Helpers;
 using Conference.Shared.Model;
 
 namespace Conference.Adapters

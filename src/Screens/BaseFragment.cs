@@ -13,7 +13,6 @@ using Conference.Helpers;
 using Conference.Screens.Activities;
 using Conference.Shared.Model;
 using Conference.Shared.Repositories;
-using Conference.Shared.Resources;
 using Conference.Shared.Services;
 using FFImageLoading;
 using FFImageLoading.Views;
@@ -331,7 +330,7 @@ namespace Conference.Screens
         public async Task CreateHelpImage(string helpItemTitle)
         {
             //get from database
-            helpItem = await helpItemRepo.GetHelpItemAsync(helpItemTitle);
+            helpItem = await helpItemRepo.GetByHelpItemTitleAsync(helpItemTitle);
 
             //if did not seen it
             if (helpItem != null && !helpItem.WasSeen)

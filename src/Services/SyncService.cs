@@ -115,7 +115,7 @@ namespace Conference.Services
                     if (forceRun || dataService.ShouldRun(lastSynced))
                     {
                         ShowSyncNotification();
-                        syncResult = await dataService.RunAsync(lastSynced, forceRun: forceRun, isFirstSync: isFirstStart);
+                        syncResult = await dataService.RunAsync(lastSynced, forceRun: forceRun);
                     }
                 }
                 catch (Exception ex)
@@ -134,16 +134,15 @@ namespace Conference.Services
                 //if sync executed properly (it does not matter if it was changed or not) set sync to true
                 if (isFirstStart)
                 {
-                    // On a first start a failed or skipped sync logs the user out again, but the
-                    // logout keeps local data (clear: false); any successful result, changed or
-                    // not, marks the app as synced.
+                    // On a first start a failed or skipped sync logs the user out again on this
+                    // device; any successful result, changed or not, marks the app as synced.
                     if (syncResult == SyncResult.Failed)
                     {
                         try
                         {
                             LoginHelper.SetLoggedIn(this, false);
                             var authService = new AuthService(connectivityHelper);
-                            await authService.LogoutAsync(clear: false);
+                            await authService.LogoutAsync(true);
                         }
                         catch (Exception ex)
                         {

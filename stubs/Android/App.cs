@@ -63,6 +63,9 @@ namespace Android.App
         public virtual void OnLowMemory()
         {
         }
+
+        /// <summary>The running application.</summary>
+        public static Context Context => Device.Application;
     }
 
     public abstract class Service : ContextWrapper
@@ -119,6 +122,9 @@ namespace Android.App
         }
 
         public View FindViewById(int id) => Root.FindViewById(id);
+
+        /// <summary>The view that has the keyboard's focus; nothing here takes focus.</summary>
+        public View CurrentFocus => null;
 
         public T FindViewById<T>(int id) where T : View => Root.FindViewById<T>(id);
 
@@ -305,6 +311,11 @@ namespace Android.App
 
         public void Cancel() => Dismiss();
 
+        /// <summary>Whether back closes the dialog; this device's host closes dialogs by their buttons only.</summary>
+        public void SetCancelable(bool flag)
+        {
+        }
+
         /// <summary>Takes the dialog off the screen without dismissing it.</summary>
         public void Hide() => Device.Dialogs.Remove(this);
 
@@ -412,6 +423,8 @@ namespace Android.App
         public ProgressDialog(Context context) : base(context)
         {
         }
+
+        public void SetMessage(string message) => Message = message;
     }
 
     public class NotificationManager : Java.Lang.Object
@@ -428,7 +441,35 @@ namespace Android.App
         internal string Text { get; set; }
     }
 
+    public enum AlarmType
+    {
+        RtcWakeup = 0
+    }
+
+    [Flags]
+    public enum PendingIntentFlags
+    {
+        UpdateCurrent = 0x8000000
+    }
+
+    /// <summary>An intent to be sent later, identified by its request code and action.</summary>
+    public class PendingIntent : Java.Lang.Object
+    {
+        internal Intent Intent { get; private set; }
+
+        internal int RequestCode { get; private set; }
+
+        public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { Intent = intent, RequestCode = requestCode };
+    }
+
+    /// <summary>Alarms are recorded on the screen text when they are set or cancelled.</summary>
     public class AlarmManager : Java.Lang.Object
     {
+        public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation) =>
+            Device.Record("alarm", $"{operation.Intent.Action} #{operation.RequestCode} at {DateTimeOffset.FromUnixTimeMilliseconds(triggerAtMillis).UtcDateTime:yyyy-MM-dd HH:mm} UTC");
+
+        public void Cancel(PendingIntent operation)
+        {
+        }
     }
 }

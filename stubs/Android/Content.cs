@@ -24,6 +24,8 @@ namespace Android.Content
     public abstract class Context : Java.Lang.Object
     {
         public const string AlarmService = "alarm";
+        public const string ConnectivityService = "connectivity";
+        public const string InputMethodService = "input_method";
         public const string LayoutInflaterService = "layout_inflater";
         public const string NotificationService = "notification";
 
@@ -31,6 +33,8 @@ namespace Android.Content
         private static readonly Resources resources = new Resources();
 
         public Resources Resources => resources;
+
+        public ContentResolver ContentResolver => new ContentResolver();
 
         public Resources.Theme Theme => new Resources.Theme();
 
@@ -101,6 +105,8 @@ namespace Android.Content
             LayoutInflaterService => Views.LayoutInflater.From(this),
             NotificationService => new NotificationManager(),
             AlarmService => new AlarmManager(),
+            ConnectivityService => new Android.Net.ConnectivityManager(),
+            InputMethodService => new Android.Views.InputMethods.InputMethodManager(),
             _ => null
         };
     }
@@ -113,9 +119,17 @@ namespace Android.Content
     {
     }
 
+    /// <summary>Opens what a content or file uri names; here the files of the device.</summary>
+    public class ContentResolver : Java.Lang.Object
+    {
+        public Stream OpenInputStream(Android.Net.Uri uri) => File.OpenRead(uri.Path);
+    }
+
     public class Intent : Java.Lang.Object, Android.OS.IParcelable
     {
         public const string ActionChooser = "android.intent.action.CHOOSER";
+        public const string ActionDial = "android.intent.action.DIAL";
+        public const string ActionSendto = "android.intent.action.SENDTO";
         public const string ActionGetContent = "android.intent.action.GET_CONTENT";
         public const string ActionInsert = "android.intent.action.INSERT";
         public const string ActionMain = "android.intent.action.MAIN";
@@ -496,6 +510,15 @@ namespace Android.Util
 
 namespace Android.OS
 {
+    /// <summary>The device's shared storage: the folder "sdcard" in the data folder.</summary>
+    public static class Environment
+    {
+        public const string DirectoryPictures = "Pictures";
+
+        public static Java.IO.File GetExternalStoragePublicDirectory(string type) =>
+            new Java.IO.File(System.IO.Path.Combine(Device.DataDir, "sdcard", type));
+    }
+
     public class Bundle : Java.Lang.Object
     {
         private readonly Dictionary<string, object> map = new Dictionary<string, object>();
@@ -547,6 +570,8 @@ namespace Android.OS
     {
         /// <summary>A plain user build, as on a phone bought in a shop.</summary>
         public static string Type => "user";
+
+        public static string Model => "Phone";
 
         public static class VERSION
         {

@@ -18,8 +18,14 @@ namespace Android.Support.V4.App
         internal int State;
         internal int ContainerId;
         internal FragmentManager Manager;
+        private FragmentManager childManager;
 
         public Bundle Arguments { get; set; }
+
+        /// <summary>Hosts fragments inside this one's view; they follow this fragment's state.</summary>
+        public FragmentManager ChildFragmentManager => childManager ??= new FragmentManager(null, this);
+
+        public Fragment ParentFragment => Manager?.Parent;
 
         public bool HasOptionsMenu { get; set; }
 
@@ -125,9 +131,11 @@ namespace Android.Support.V4.App
                         OnResume();
                         break;
                 }
+                childManager?.Dispatch(State);
             }
             while (State > target)
             {
+                childManager?.Dispatch(State - 1);
                 switch (State--)
                 {
                     case 4:
@@ -149,7 +157,7 @@ namespace Android.Support.V4.App
 
         internal virtual void CreateView()
         {
-            var container = ContainerId == 0 ? null : Activity.FindViewById<ViewGroup>(ContainerId);
+            var container = ContainerId == 0 ? null : ParentFragment?.View?.FindViewById<ViewGroup>(ContainerId) ?? Activity.FindViewById<ViewGroup>(ContainerId);
             View = OnCreateView(LayoutInflater.From(Activity), container, null);
             if (View != null && container != null)
                 container.AddView(View);
@@ -198,6 +206,7 @@ namespace Android.Support.V4.App
         internal readonly List<Fragment> Removes = new List<Fragment>();
         internal string Name;
         internal bool BackStack;
+        internal int? PopFlags;
 
         internal FragmentTransaction(FragmentManager manager)
         {
@@ -250,12 +259,19 @@ namespace Android.Support.V4.App
         internal readonly List<FragmentTransaction> Pending = new List<FragmentTransaction>();
         private readonly List<FragmentTransaction> backStack = new List<FragmentTransaction>();
 
-        internal FragmentManager(FragmentActivity activity)
+        internal FragmentManager(FragmentActivity activity, Fragment parent = null)
         {
-            Activity = activity;
+            this.activity = activity;
+            Parent = parent;
+            HostState = parent?.State ?? 0;
         }
 
-        internal FragmentActivity Activity { get; }
+        private readonly FragmentActivity activity;
+
+        internal FragmentActivity Activity => activity ?? Parent?.Activity;
+
+        /// <summary>The fragment whose child fragments this manager holds, if any.</summary>
+        internal Fragment Parent { get; }
 
         /// <summary>The state its fragments follow: that of the activity.</summary>
         internal int HostState { get; private set; }
@@ -273,12 +289,20 @@ namespace Android.Support.V4.App
             {
                 var t = Pending[0];
                 Pending.RemoveAt(0);
-                Run(t);
+                if (t.PopFlags != null)
+                    Pop(t.Name, t.PopFlags.Value);
+                else
+                    Run(t);
             }
             return any;
         }
 
-        public void PopBackStack(string name, int flags) => Device.Post(() => PopBackStackImmediate(name, flags));
+        /// <summary>Pops in turn with the transactions committed before and after it, as Android queues it.</summary>
+        public void PopBackStack(string name, int flags)
+        {
+            Pending.Add(new FragmentTransaction(this) { Name = name, PopFlags = flags });
+            Device.Post(() => ExecutePendingTransactions());
+        }
 
         /// <summary>
         /// Pops the entries above the named one (and that one too with PopBackStackInclusive; a null
@@ -287,6 +311,11 @@ namespace Android.Support.V4.App
         public bool PopBackStackImmediate(string name, int flags)
         {
             ExecutePendingTransactions();
+            return Pop(name, flags);
+        }
+
+        private bool Pop(string name, int flags)
+        {
             int index;
             if (name == null)
             {
@@ -417,12 +446,16 @@ namespace Android.Support.V4.App
 
         internal override void CreateFragmentMenus(Menu menu)
         {
-            foreach (var f in SupportFragmentManager.Added.Where(f => f.HasOptionsMenu && f.State >= 2))
+            foreach (var f in MenuFragments(SupportFragmentManager))
                 f.OnCreateOptionsMenu(menu, MenuInflater);
         }
 
         internal override bool FragmentMenuSelected(IMenuItem item) =>
-            SupportFragmentManager.Added.Where(f => f.HasOptionsMenu && f.State >= 2).ToList().Any(f => f.OnOptionsItemSelected(item));
+            MenuFragments(SupportFragmentManager).ToList().Any(f => f.OnOptionsItemSelected(item));
+
+        /// <summary>Fragments with a view that have a menu, each followed by its child fragments, as Android asks them.</summary>
+        private static IEnumerable<Fragment> MenuFragments(FragmentManager manager) =>
+            manager.Added.Where(f => f.State >= 2).SelectMany(f => (f.HasOptionsMenu ? new[] { f } : new Fragment[0]).Concat(MenuFragments(f.ChildFragmentManager)));
     }
 }
 

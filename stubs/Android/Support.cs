@@ -39,6 +39,8 @@ namespace Android.Support.V7.Widget
             Rebuild();
         }
 
+        public Adapter GetAdapter() => adapter;
+
         public int GetChildAdapterPosition(View child) => adapter?.Holders.FindIndex(h => h.ItemView == child) ?? -1;
 
         public int GetChildPosition(View child) => GetChildAdapterPosition(child);
@@ -115,7 +117,15 @@ namespace Android.Support.V7.Widget
         {
         }
 
+        /// <summary>Rows are not laid out here, so the offsets a decoration asks for are not applied.</summary>
         public abstract class ItemDecoration : Java.Lang.Object
+        {
+            public virtual void GetItemOffsets(Android.Graphics.Rect outRect, View view, RecyclerView parent, State state)
+            {
+            }
+        }
+
+        public class State : Java.Lang.Object
         {
         }
     }
@@ -360,10 +370,88 @@ namespace Android.Support.Design.Widget
         }
     }
 
+    /// <summary>A row of tabs; choosing one (item N) selects it and fires TabSelected.</summary>
     public class TabLayout : FrameLayout
     {
+        private readonly List<Tab> tabs = new List<Tab>();
+
         public TabLayout(Context context, IAttributeSet attrs) : base(context, attrs)
         {
+        }
+
+        public event EventHandler<TabSelectedEventArgs> TabSelected;
+
+        public int TabCount => tabs.Count;
+
+        public int SelectedTabPosition { get; private set; } = -1;
+
+        public Tab NewTab() => new Tab(this);
+
+        /// <summary>The first tab added is selected, as on Android.</summary>
+        public void AddTab(Tab tab)
+        {
+            tab.Position = tabs.Count;
+            tabs.Add(tab);
+            if (SelectedTabPosition < 0)
+                tab.Select();
+        }
+
+        public Tab GetTabAt(int index) => index >= 0 && index < tabs.Count ? tabs[index] : null;
+
+        public void RemoveAllTabs()
+        {
+            tabs.Clear();
+            SelectedTabPosition = -1;
+        }
+
+        internal override bool PerformItem(int position)
+        {
+            GetTabAt(position)?.Select();
+            return position >= 0 && position < tabs.Count;
+        }
+
+        internal override void Describe(StringBuilder text)
+        {
+            foreach (var tab in tabs)
+                text.Append(" \"").Append(tab.Text).Append(tab.Position == SelectedTabPosition ? "\"(selected)" : "\"");
+        }
+
+        public class Tab : Java.Lang.Object
+        {
+            private readonly TabLayout parent;
+
+            internal Tab(TabLayout parent)
+            {
+                this.parent = parent;
+            }
+
+            public string Text { get; private set; }
+
+            public int Position { get; internal set; } = -1;
+
+            public Tab SetText(string text)
+            {
+                Text = text;
+                return this;
+            }
+
+            public void Select()
+            {
+                if (Position < 0 || parent.SelectedTabPosition == Position)
+                    return;
+                parent.SelectedTabPosition = Position;
+                parent.TabSelected?.Invoke(parent, new TabSelectedEventArgs(this));
+            }
+        }
+
+        public class TabSelectedEventArgs : EventArgs
+        {
+            public TabSelectedEventArgs(Tab tab)
+            {
+                Tab = tab;
+            }
+
+            public Tab Tab { get; }
         }
     }
 
@@ -383,7 +471,8 @@ namespace Android.Support.V4.Content
     {
         public static int GetColor(Context context, int id) => context.Resources.GetColor(id);
 
-        public static Android.Graphics.Drawables.Drawable GetDrawable(Context context, int id) => new Android.Graphics.Drawables.Drawable();
+        /// <summary>The app's drawable; an image view showing it names it on the screen text.</summary>
+        public static Android.Graphics.Drawables.Drawable GetDrawable(Context context, int id) => new Android.Graphics.Drawables.Drawable { Source = Device.Name(id) };
 
         /// <summary>Granted once the user has allowed it when the app asked (a fresh install has none).</summary>
         public static Android.Content.PM.Permission CheckSelfPermission(Context context, string permission) =>

@@ -122,6 +122,8 @@ namespace Android.Views
 
         public Resources Resources => Context.Resources;
 
+        public Android.OS.IBinder WindowToken => null;
+
         public int Id { get; set; }
 
         public ViewStates Visibility { get; set; }
@@ -168,9 +170,8 @@ namespace Android.Views
         {
         }
 
-        public void SetBackgroundResource(int resid)
-        {
-        }
+        /// <summary>The view then has that drawable as its background.</summary>
+        public void SetBackgroundResource(int resid) => Background = new Android.Graphics.Drawables.Drawable();
 
         public Android.Graphics.Drawables.Drawable Background { get; set; }
 
@@ -427,6 +428,8 @@ namespace Android.Views
 
         IMenuItem SetIcon(int iconRes);
 
+        IMenuItem SetIcon(Android.Graphics.Drawables.Drawable icon);
+
         void SetShowAsAction(ShowAsAction actionEnum);
 
         IMenuItem SetActionView(View view);
@@ -463,6 +466,8 @@ namespace Android.Views
         public View ActionView { get; private set; }
 
         public IMenuItem SetIcon(int iconRes) => this;
+
+        public IMenuItem SetIcon(Android.Graphics.Drawables.Drawable icon) => this;
 
         public void SetShowAsAction(ShowAsAction actionEnum)
         {

@@ -282,6 +282,11 @@ namespace Android.Widget
         {
         }
 
+        /// <summary>As on Android: a vertical layout's children fill its width, a horizontal one's wrap.</summary>
+        internal override ViewGroup.LayoutParams NewLayoutParams() => Orientation == Orientation.Vertical
+            ? new LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent)
+            : new LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
+
         public new class LayoutParams : MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height)
@@ -321,6 +326,11 @@ namespace Android.Widget
     public class TextView : View
     {
         private string text = "";
+
+        /// <summary>Icons beside the text; they add nothing to what is read on the screen.</summary>
+        public void SetCompoundDrawablesWithIntrinsicBounds(Android.Graphics.Drawables.Drawable left, Android.Graphics.Drawables.Drawable top, Android.Graphics.Drawables.Drawable right, Android.Graphics.Drawables.Drawable bottom)
+        {
+        }
 
         public TextView(Context context) : base(context)
         {
@@ -621,6 +631,18 @@ namespace Android.Widget
         internal override void Describe(StringBuilder text) => text.Append(' ').Append(Rating).Append('/').Append(NumStars);
     }
 
+    /// <summary>A spinning wheel while something loads; shown on the screen text when visible.</summary>
+    public class ProgressBar : View
+    {
+        public ProgressBar(Context context) : base(context)
+        {
+        }
+
+        public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs)
+        {
+        }
+    }
+
     public class ImageView : View
     {
         public ImageView(Context context) : base(context)
@@ -631,12 +653,30 @@ namespace Android.Widget
         {
         }
 
+        /// <summary>What the view shows: a drawable's name or a picture file's name.</summary>
+        private string image;
+
         public void SetImageResource(int resId)
         {
+            image = Device.Name(resId);
         }
 
         public void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable)
         {
+            image = drawable?.Source;
+        }
+
+        /// <summary>Shows the picture; null clears the view.</summary>
+        public void SetImageBitmap(Bitmap bm)
+        {
+            image = bm == null ? null : "bitmap " + bm.Width + "x" + bm.Height;
+        }
+
+        internal override void Describe(System.Text.StringBuilder text)
+        {
+            base.Describe(text);
+            if (image != null)
+                text.Append(" image=").Append(image);
         }
 
         public void SetScaleType(ScaleType scaleType)
@@ -867,8 +907,9 @@ namespace Android.Widget
 
         private void Rebuild()
         {
-            rows = adapter.Rows(null);
-            dropDown = rows.Count > 0;
+            // The rows sit in the drop-down's own list, as on Android.
+            rows = adapter.Rows(new FrameLayout(Context));
+            dropDown = rows.Count > 0 && base.Text.Length >= threshold;
         }
 
         internal override IEnumerable<View> Shown => dropDown ? rows : base.Shown;
@@ -939,8 +980,23 @@ namespace Android.Graphics.Drawables
 {
     public class Drawable : Java.Lang.Object
     {
+        /// <summary>The picture file it was read from, if any.</summary>
+        internal string Source { get; set; }
+
+        internal byte[] Bytes { get; private set; }
+
         public void SetAlpha(int alpha)
         {
+        }
+
+        public void SetTint(int tintColor)
+        {
+        }
+
+        /// <summary>Reads a picture file; null when there is none.</summary>
+        public static Drawable CreateFromPath(string pathName)
+        {
+            return System.IO.File.Exists(pathName) ? new Drawable { Source = System.IO.Path.GetFileName(pathName), Bytes = System.IO.File.ReadAllBytes(pathName) } : null;
         }
     }
 
@@ -951,6 +1007,10 @@ namespace Android.Graphics.Drawables
         }
 
         public void SetStroke(int width, int color)
+        {
+        }
+
+        public void SetCornerRadius(float radius)
         {
         }
     }

@@ -23,11 +23,7 @@ namespace Conference.Tests
             while (!File.Exists(Path.Combine(root, "Conference.sln")))
                 root = Path.GetDirectoryName(root);
             var folder = Path.Combine(root, "stubs", "ConferenceServer");
-            server = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(folder, "bin", "Debug", "net10.0", "ConferenceServer.dll")}\" --data \"{Path.Combine(folder, "sample-event.json")}\"")
-            {
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            });
+            server = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(folder, "bin", "Debug", "net10.0", "ConferenceServer.dll")}\" --data \"{Path.Combine(folder, "sample-event.json")}\""));
             using (var client = new HttpClient())
             {
                 for (var i = 0; i < 100; i++)
@@ -43,7 +39,7 @@ namespace Conference.Tests
                     }
                 }
             }
-            throw new InvalidOperationException("the conference server did not start: " + server.StandardError.ReadToEnd());
+            throw new InvalidOperationException("the conference server did not start");
         }
 
         public void Dispose()
@@ -52,8 +48,21 @@ namespace Conference.Tests
         }
     }
 
+    /// <summary>
+    /// The app started as Android starts it (App, then the launcher activity), on the stand-in
+    /// device, in a data folder of its own.
+    /// </summary>
+    public sealed class AppFixture
+    {
+        public AppFixture()
+        {
+            Android.Host.Device.Start(typeof(App), typeof(Screens.Activities.MainActivity), Path.Combine(Path.GetTempPath(), "conference-app-" + Guid.NewGuid().ToString("N")));
+            Android.Host.Device.Settle(0.3, 5);
+        }
+    }
+
     [CollectionDefinition("server")]
-    public class ServerCollection : ICollectionFixture<ServerFixture>
+    public class ServerCollection : ICollectionFixture<ServerFixture>, ICollectionFixture<AppFixture>
     {
     }
 

@@ -1,12 +1,10 @@
 using System;
 using Android.App;
 using Android.Graphics.Drawables;
-using Android.Media;
 using Android.OS;
 using Android.Support.V4.App;
 using Android.Views;
 using Android.Widget;
-using Conference.Shared.Resources;
 
 namespace Conference.Screens.Fragments
 {

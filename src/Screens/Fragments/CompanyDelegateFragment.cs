@@ -72,7 +72,7 @@ namespace Conference.Screens.Fragments
 				return;
 
 			base.OnCreateOptionsMenu(menu, inflater);
-			CreateSearchView(menu, Resource.Menu.menu_search, this);
+			CreateSearchView(menu, Resource.String.search_menu_delegates, this);
 		}
 
 		void item_Click(object sender, EventArgs e)

@@ -1,7 +1,6 @@
 using System;
 using Android.App;
 using Android.OS;
-using Android.Support.V4.View;
 using Android.Support.V4.Widget;
 using Android.Support.V7.App;
 using Android.Support.V7.Widget;
@@ -17,14 +16,11 @@ using Android.Widget;
 using Conference.Helpers;
 using FFImageLoading;
 using static Android.Support.Design.Widget.TabLayout;
-using Conference.Fragments;
-using Conference.Shared.Resources;
 using FFImageLoading.Views;
 using Conference.Shared.Model;
 using Nito.AsyncEx;
 using Conference.Adapters;
 using Conference.BroadcastReceivers;
-using Conference.Screens.Popups;
 
 namespace Conference.Screens.Fragments
 {
@@ -86,7 +82,7 @@ namespace Conference.Screens.Fragments
         public override void OnStart()
         {
             base.OnStart();
-            FragmentActivity?.SetSelected(Resource.Id.action_message, MenuType.Message);
+            FragmentActivity?.SetSelected(Resource.String.menu_messages, MenuType.Message);
             // Runs without awaiting; errors are caught and shown inside LoadDataAsync.
             LoadDataAsync().Forget();
         }

@@ -15,6 +15,7 @@ using Conference.Adapters;
 using Conference.Helpers;
 using Conference.Shared.Model;
 using Conference.Shared.Services;
+using Delegate = Conference.Shared.Model.Delegate;
 
 namespace Conference.Screens.Fragments
 {
@@ -65,7 +66,7 @@ namespace Conference.Screens.Fragments
         public override void OnStart()
         {
             base.OnStart();
-            FragmentActivity?.SetSelected(Resource.Id.menu_btn_evaluation_form, MenuType.User);
+            FragmentActivity?.SetSelected(Resource.String.menu_btn_evaluation_form, MenuType.User);
             LoadDataAsync().Forget();
         }
 
@@ -100,7 +101,7 @@ namespace Conference.Screens.Fragments
                 // All three requests are started before any await, so they run at the same time
                 // rather than one after another.
                 var evaluationFormTask = evaluationFormService.GetEvaluationFormAsync();
-                var presentationTask = presentationService.GetPresentationListAsync(forceReload: false, includeDetails: false, onlyUserPresentations: true);
+                var presentationTask = presentationService.GetPresentationListAsync(onlyToday: false, orderedFromNow: false);
                 var speakerTask = delegateService.GetSpeakerAsync();
 
                 evaluationForm = await evaluationFormTask;
@@ -550,7 +551,7 @@ namespace Conference.Screens.Fragments
                 {
                     Activity?.RunOnUiThread(() =>
                     {
-                        ToastHelper.ShowError(Activity, "Error occured", ToastLength.Long);
+                        ToastHelper.ShowError(Activity, "Error occured");
                     });
 
                     break;
@@ -591,7 +592,7 @@ namespace Conference.Screens.Fragments
                 {
                     Activity?.RunOnUiThread(() =>
                     {
-                        ToastHelper.ShowError(Activity, "Please answer required questions", ToastLength.Long);
+                        ToastHelper.ShowError(Activity, "Please answer required questions");
                     });
 
                     return null;

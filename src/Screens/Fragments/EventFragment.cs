@@ -9,7 +9,6 @@ using Android.Widget;
 using Android.Content.PM;
 using Android.Content.Res;
 using Android.Util;
-using Android.Icu.Util;
 using Android.Text.Method;
 using Android.Text;
 

@@ -8,6 +8,7 @@ using Android.Widget;
 using Conference.Adapters;
 using Conference.Helpers;
 using Conference.Shared.Model;
+using Conference.Shared.Services;
 
 using DividerItemDecoration = Conference.Helpers.DividerItemDecoration;
 

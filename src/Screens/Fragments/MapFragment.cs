@@ -8,7 +8,6 @@ using Android.Views;
 using Android.Webkit;
 using Conference.Helpers;
 using Conference.Shared;
-using Conference.Shared.Resources;
 using Conference.Shared.Services;
 
 namespace Conference.Screens.Fragments
@@ -55,7 +54,7 @@ namespace Conference.Screens.Fragments
         {
             base.OnStart();
 
-            FragmentActivity?.SetSelected(Resource.Id.menu_map, MenuType.Map);
+            FragmentActivity?.SetSelected(Resource.String.menu_venue_map, MenuType.Map);
 
             // Runs on every start, so the map reloads each time the screen becomes visible again.
             LoadDataAsync().Forget();

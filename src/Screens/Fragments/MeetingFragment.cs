@@ -7,7 +7,6 @@ using Android.Views;
 using Android.Widget;
 using Conference.Adapters;
 using Conference.Helpers;
-using Conference.Screens.Dialogs;
 using Conference.Services;
 using Conference.Shared.Helpers;
 using Conference.Shared.Infrastructure;
@@ -15,6 +14,8 @@ using Conference.Shared.Model;
 using Conference.Shared.Services;
 using Conference.Shared.ViewModel;
 using Newtonsoft.Json;
+using Delegate = Conference.Shared.Model.Delegate;
+using JsonConvert = Newtonsoft.Json.JsonConvert;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -295,7 +296,7 @@ namespace Conference.Screens.Fragments
         {
             base.OnStart();
 
-            FragmentActivity?.SetSelected(Resource.Id.meeting, MenuType.ScheduleMeeting);
+            FragmentActivity?.SetSelected(Resource.String.meeting, MenuType.ScheduleMeeting);
 
             LoadDataAsync().Forget();
         }
@@ -333,7 +334,7 @@ namespace Conference.Screens.Fragments
             string note = string.Empty;
 
             var people = await delegateService.GetPeopleAsync();
-            var presentations = await presentationService.GetPresentationsAsync(selectedDay);
+            var presentations = await presentationService.GetPresentationsAsync(selectedDay, false);
 
             if (scheduleID != 0)
             {

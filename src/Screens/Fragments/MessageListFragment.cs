@@ -155,7 +155,7 @@ namespace Conference.Screens.Fragments
         public override void OnStart()
         {
             base.OnStart();
-            FragmentActivity?.SetSelected(Resource.Id.navChats, MenuType.Message);
+            FragmentActivity?.SetSelected(Resource.String.menu_messages, MenuType.Message);
 
             this.LoadDataAsync().Forget();
         }

@@ -105,7 +105,7 @@ namespace Conference.Screens.Fragments
         {
             base.OnStart();
 
-            FragmentActivity?.SetSelected(Resource.Id.menu_notes, MenuType.Notes);
+            FragmentActivity?.SetSelected(Resource.String.menu_notes, MenuType.Notes);
 
             LoadDataAsync().Forget();
         }

@@ -27,7 +27,7 @@ namespace Conference.Screens.Fragments
     {
         private const string DELEGATE_ID = "DelegateID";
         private const float alpha = 0.3f;
-        Shared.Delegate person;
+        Shared.Model.Delegate person;
         List<DelegateTagViewModel> tags;
         PositionViewModel position;
         NoteService noteService;
@@ -212,7 +212,7 @@ namespace Conference.Screens.Fragments
         public override void OnStart()
         {
             base.OnStart();
-            FragmentActivity?.SetSelected(Resource.Id.navContacts, MenuType.Delegate);
+            FragmentActivity?.SetSelected(Resource.String.menu_people, MenuType.Delegate);
             this.LoadDataAsync().Forget();
         }
 

@@ -8,7 +8,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using Conference.Adapters;
-using Conference.AlertDialogs;
 using Conference.Helpers;
 using Conference.Services;
 using Conference.Shared.Model;
@@ -16,6 +15,7 @@ using Conference.Shared.Services;
 using Conference.Shared.ViewModel;
 using FFImageLoading.Views;
 using SQLite.Net.Async;
+using Delegate = Conference.Shared.Model.Delegate;
 
 namespace Conference.Screens.Fragments
 {

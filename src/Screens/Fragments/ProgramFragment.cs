@@ -4,7 +4,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using Conference.Adapters;
-using Conference.AlertDialogs;
 using Conference.Helpers;
 using Conference.Services;
 using Conference.Shared.Model;

@@ -15,11 +15,8 @@ using Android.Runtime;
 using Android.Support.V4.Widget;
 using Android.Support.V4.Content;
 using Android.Views;
-using Conference.DataProviders;
 using FFImageLoading;
-using ZXing.Mobile;
 using System.Threading.Tasks;
-using ZXing;
 using Color = Android.Graphics.Color;
 
 namespace Conference.Screens.Fragments
@@ -190,7 +187,7 @@ namespace Conference.Screens.Fragments
             // a presentation.
             if (presentationID == 0)
             {
-                ToastHelper.ShowError(Activity, GetString(Resource.String.error_qna_not_available), Android.Widget.ToastLength.Long);
+                ToastHelper.ShowError(Activity, GetString(Resource.String.error_qna_not_available));
                 return;
             }
 

@@ -11,7 +11,6 @@ using Conference.Shared.Model;
 using Conference.Shared.Services;
 using System.Threading.Tasks;
 using System.Net;
-using FFImageLoading.Source;
 using Android.Content;
 
 namespace Conference.Screens.Fragments

@@ -210,7 +210,7 @@ namespace Conference.Screens.Fragments
 			if (!IsAdded) return;
 
 			base.OnCreateOptionsMenu(menu, inflater);
-			CreateSearchView(menu, Resource.Id.menu_search, this, searchText);
+			CreateSearchView(menu, Resource.String.Menu_Search, this, searchText);
 			inflater.Inflate(Resource.Menu.filter_menu, menu);
 		}
 

@@ -14,7 +14,6 @@ using Android.Support.V4.Content;
 using System.Linq;
 using Conference.Shared.ViewModel;
 using FFImageLoading.Transformations;
-using FFImageLoading.Extensions;
 using Android.Animation;
 
 namespace Conference.Screens.Views

@@ -1,0 +1,78 @@
+using System;
+using System.Diagnostics;
+using System.Text;
+using Android.Host;
+using Xunit;
+
+namespace Conference.Tests
+{
+    /// <summary>
+    /// Drives the running app as the host example does: a step, then the screen text.
+    /// </summary>
+    public static class Ui
+    {
+        /// <summary>
+        /// Back to the sign-in screen through the profile's logout, unless it shows already.
+        /// </summary>
+        public static void SignOut()
+        {
+            if (Screen().Contains("[LoginActivity]"))
+                return;
+            Step("menu home");
+            Step("tap \"My profile\"");
+            Step("tap btnLogout");
+            WaitFor("[LoginActivity]");
+        }
+
+        /// <summary>
+        /// Does one step and returns what the screen showed until it settled.
+        /// </summary>
+        public static string Step(string line)
+        {
+            var error = Device.Step(line);
+            Assert.True(error == null, line + ": " + error);
+            return Screen();
+        }
+
+        /// <summary>
+        /// What the screen showed since the last WaitFor: toasts and outside intents show once.
+        /// </summary>
+        static readonly StringBuilder seen = new StringBuilder();
+
+        public static string Screen()
+        {
+            Device.Settle(0.3, 3);
+            var screen = Device.Screen();
+            seen.Append(screen);
+            return screen;
+        }
+
+        /// <summary>
+        /// Waits until the screen has shown the text since the last wait; returns all it showed.
+        /// </summary>
+        public static string WaitFor(string text, int seconds = 60)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!seen.ToString().Contains(text) && clock.Elapsed.TotalSeconds < seconds)
+                Screen();
+            var shown = seen.ToString();
+            seen.Clear();
+            Assert.True(shown.Contains(text), $"\"{text}\" did not show; the screen was:\n{shown}");
+            return shown;
+        }
+
+        /// <summary>
+        /// Signs in as the sample user from the sign-in screen (signing out first if needed)
+        /// and waits for the first sync's intro.
+        /// </summary>
+        public static void SignIn()
+        {
+            SignOut();
+            Step("type etEventCode CONF1");
+            Step("type etUser anna");
+            Step("type etPassword secret");
+            Step("tap btnLogin");
+            WaitFor("Go to the agenda");
+        }
+    }
+}
