@@ -62,6 +62,25 @@ namespace Conference.Tests
         }
 
         /// <summary>
+        /// Signs in as the sample user unless the app is signed in already.
+        /// </summary>
+        public static void EnsureSignedIn()
+        {
+            if (Screen().Contains("[LoginActivity]"))
+                SignIn();
+        }
+
+        /// <summary>
+        /// Opens a module from the side menu by its title, e.g. "Notes".
+        /// </summary>
+        public static string Open(string module)
+        {
+            EnsureSignedIn();
+            Step("menu home");
+            return Step("tap \"" + module + "\"");
+        }
+
+        /// <summary>
         /// Signs in as the sample user from the sign-in screen (signing out first if needed)
         /// and waits for the first sync's intro.
         /// </summary>

@@ -551,7 +551,7 @@ namespace Conference.Screens.Fragments
                 {
                     Activity?.RunOnUiThread(() =>
                     {
-                        ToastHelper.ShowError(Activity, "Error occured");
+                        ToastHelper.ShowError(Activity, "Error occured", ToastLength.Long);
                     });
 
                     break;
@@ -592,7 +592,7 @@ namespace Conference.Screens.Fragments
                 {
                     Activity?.RunOnUiThread(() =>
                     {
-                        ToastHelper.ShowError(Activity, "Please answer required questions");
+                        ToastHelper.ShowError(Activity, "Please answer required questions", ToastLength.Long);
                     });
 
                     return null;

@@ -147,6 +147,7 @@ namespace Conference.Screens.Fragments
 
         public override void OnStart() {
             base.OnStart();
+            FragmentActivity?.SetSelected(Resource.String.menu_networking, MenuType.NetworkOpportunity);
             // Reloads on every start without awaiting; errors are shown as a toast inside
             // LoadDataAsync.
             LoadDataAsync().Forget();

@@ -192,8 +192,8 @@ namespace Conference.Screens.Fragments
         private void dateFragment_OnDatePicked(DateTime date)
         {
             // Both bounds move to the picked day. The time text fields keep their values.
-            DateFrom = date;
-            DateTo = date;
+            DateFrom = date.Add(DateFrom.TimeOfDay);
+            DateTo = date.Add(DateTo.TimeOfDay);
 
             etDate.Text = date.ToShortDateFormat();
             txtDate.Text = DateHelper.DateFormatted(date, timezone);

@@ -342,7 +342,7 @@ namespace Conference.Screens.Fragments
                     // The dialog is closed here because the return skips the shared dismiss at the
                     // end of the method.
                     this.progressDialog.Dismiss();
-                    ToastHelper.ShowError(this.Activity, this.GetString(Resource.String.msg_please_answer_the_question));
+                    ToastHelper.ShowError(this.Activity, this.GetString(Resource.String.msg_please_answer_the_question), ToastLength.Long);
                     return;
                 }
 

@@ -187,7 +187,7 @@ namespace Conference.Screens.Fragments
             // a presentation.
             if (presentationID == 0)
             {
-                ToastHelper.ShowError(Activity, GetString(Resource.String.error_qna_not_available));
+                ToastHelper.ShowError(Activity, GetString(Resource.String.error_qna_not_available), Android.Widget.ToastLength.Long);
                 return;
             }
 

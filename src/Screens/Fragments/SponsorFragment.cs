@@ -183,7 +183,7 @@ namespace Conference.Screens.Fragments
 
         private void btnSponsorDocument2_Click(object sender, EventArgs e)
         {
-            if (sponsor.SponsorDocuments.Count < 1)
+            if (sponsor.SponsorDocuments.Count < 2)
             {
                 return;
             }
@@ -193,7 +193,7 @@ namespace Conference.Screens.Fragments
 
         private void btnSponsorDocument3_Click(object sender, EventArgs e)
         {
-            if (sponsor.SponsorDocuments.Count < 2)
+            if (sponsor.SponsorDocuments.Count < 3)
             {
                 return;
             }
@@ -203,7 +203,7 @@ namespace Conference.Screens.Fragments
 
         private void btnSponsorDocument4_Click(object sender, EventArgs e)
         {
-            if (sponsor.SponsorDocuments.Count < 3)
+            if (sponsor.SponsorDocuments.Count < 4)
             {
                 return;
             }
@@ -213,7 +213,7 @@ namespace Conference.Screens.Fragments
 
         private void btnSponsorDocument5_Click(object sender, EventArgs e)
         {
-            if (sponsor.SponsorDocuments.Count < 4)
+            if (sponsor.SponsorDocuments.Count < 5)
             {
                 return;
             }

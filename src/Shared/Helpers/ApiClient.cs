@@ -32,35 +32,38 @@ namespace Conference.Shared.Helpers
 
         public async Task<T> GetAsync<T>(string url, bool requiresUserAuth = false, bool forceRefresh = false, bool console = false)
         {
-            var request = new HttpRequestMessage(HttpMethod.Get, url);
-            if (forceRefresh)
-                request.Headers.CacheControl = new CacheControlHeaderValue { NoCache = true };
-            return Deserialize<T>(await SendAsync(request, requiresUserAuth, console));
+            return Deserialize<T>(await SendAsync(() =>
+            {
+                var request = new HttpRequestMessage(HttpMethod.Get, url);
+                if (forceRefresh)
+                    request.Headers.CacheControl = new CacheControlHeaderValue { NoCache = true };
+                return request;
+            }, requiresUserAuth, console));
         }
 
         public async Task<T> PostAsync<T>(string url, object data = null, bool requiresUserAuth = false, bool useCompression = false, bool console = false)
         {
-            return Deserialize<T>(await SendAsync(WithBody(HttpMethod.Post, url, data, useCompression), requiresUserAuth, console));
+            return Deserialize<T>(await SendAsync(() => WithBody(HttpMethod.Post, url, data, useCompression), requiresUserAuth, console));
         }
 
         public Task PostAsync(string url, object data, bool requiresUserAuth = false, bool useCompression = false, bool console = false)
         {
-            return SendAsync(WithBody(HttpMethod.Post, url, data, useCompression), requiresUserAuth, console);
+            return SendAsync(() => WithBody(HttpMethod.Post, url, data, useCompression), requiresUserAuth, console);
         }
 
         public async Task<T> PutAsync<T>(string url, object data, bool requiresUserAuth = false, bool useCompression = false, bool console = false)
         {
-            return Deserialize<T>(await SendAsync(WithBody(HttpMethod.Put, url, data, useCompression), requiresUserAuth, console));
+            return Deserialize<T>(await SendAsync(() => WithBody(HttpMethod.Put, url, data, useCompression), requiresUserAuth, console));
         }
 
         public Task PutAsync(string url, object data, bool requiresUserAuth = false, bool useCompression = false, bool console = false)
         {
-            return SendAsync(WithBody(HttpMethod.Put, url, data, useCompression), requiresUserAuth, console);
+            return SendAsync(() => WithBody(HttpMethod.Put, url, data, useCompression), requiresUserAuth, console);
         }
 
         public Task DeleteAsync(string url, bool requiresUserAuth = false, bool console = false)
         {
-            return SendAsync(new HttpRequestMessage(HttpMethod.Delete, url), requiresUserAuth, console);
+            return SendAsync(() => new HttpRequestMessage(HttpMethod.Delete, url), requiresUserAuth, console);
         }
 
         static HttpRequestMessage WithBody(HttpMethod method, string url, object data, bool useCompression)
@@ -81,25 +84,38 @@ namespace Conference.Shared.Helpers
             return new HttpRequestMessage(method, url) { Content = content };
         }
 
-        async Task<string> SendAsync(HttpRequestMessage request, bool requiresUserAuth, bool console)
+        /// <summary>
+        /// Sends the request once more with a refreshed access token when the server no longer
+        /// takes the stored one.
+        /// </summary>
+        async Task<string> SendAsync(Func<HttpRequestMessage> createRequest, bool requiresUserAuth, bool console)
         {
             if (connectivity != null && !connectivity.IsConnected)
                 throw new NoInternetException();
 
-            var auth = await new AuthService(connectivity).GetAuthDataAsync();
+            var authService = new AuthService(connectivity);
+            var auth = await authService.GetAuthDataAsync();
+            var response = await SendAsync(createRequest(), auth);
+            if (response.StatusCode == HttpStatusCode.Unauthorized && auth != null && (auth = await authService.RefreshAccessTokenAsync()) != null)
+                response = await SendAsync(createRequest(), auth);
+
+            var body = await response.Content.ReadAsStringAsync();
+            if (console)
+                Console.WriteLine($"{response.RequestMessage.Method} {response.RequestMessage.RequestUri}: {(int)response.StatusCode} {body}");
+            if (!response.IsSuccessStatusCode)
+                throw new HttpRequestException($"{response.RequestMessage.Method} {response.RequestMessage.RequestUri} failed: {(int)response.StatusCode} {body}", null, response.StatusCode);
+            return body;
+        }
+
+        async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, Model.Auth auth)
+        {
             if (auth != null)
                 request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", auth.AccessToken);
 
             SetNetworkActivity(true);
             try
             {
-                var response = await client.SendAsync(request);
-                var body = await response.Content.ReadAsStringAsync();
-                if (console)
-                    Console.WriteLine($"{request.Method} {request.RequestUri}: {(int)response.StatusCode} {body}");
-                if (!response.IsSuccessStatusCode)
-                    throw new HttpRequestException($"{request.Method} {request.RequestUri} failed: {(int)response.StatusCode} {body}", null, response.StatusCode);
-                return body;
+                return await client.SendAsync(request);
             }
             finally
             {
