@@ -3,6 +3,7 @@
 // a host starts the app, feeds it a user's steps and reads the screen.
 using System;
 using System.Collections.Generic;
+using DiagnosticListener = System.Diagnostics.DiagnosticListener;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -56,6 +57,7 @@ namespace Android.Host
             Directory.CreateDirectory(Path.Combine(DataDir, "files"));
             Environment.SetEnvironmentVariable("HOME", Path.Combine(DataDir, "files"));
             AppAssembly = application.Assembly;
+            DiagnosticListener.AllListeners.Subscribe(new HttpWatch());
             Index(typeof(Android.Resource), "android:");
             Index(AppAssembly.GetTypes().First(t => t.Name == "Resource" && !t.IsNested), "");
             foreach (var file in Directory.GetFiles(Path.Combine(ResourceDir, "values"), "*.xml"))
@@ -191,8 +193,8 @@ namespace Android.Host
         }
 
         /// <summary>
-        /// Waits until the UI thread has nothing queued and the thread pool has been quiet for a
-        /// moment, so in-flight I/O can post its continuation; gives up after a while.
+        /// Waits until the UI thread has nothing queued, the thread pool nothing pending and no
+        /// HTTP request is in flight, for a moment; gives up after a while.
         /// </summary>
         public static void Settle(double quietSeconds = 0.4, double maxSeconds = 30)
         {
@@ -202,8 +204,8 @@ namespace Android.Host
             while (DateTime.UtcNow < end)
             {
                 Thread.Sleep(20);
-                long now = ui.Posted + ThreadPool.CompletedWorkItemCount;
-                if (ui.Pending > 0 || ThreadPool.PendingWorkItemCount > 0 || now != last)
+                long now = ui.Posted + Interlocked.Read(ref HttpWatch.Changes);
+                if (ui.Pending > 0 || ThreadPool.PendingWorkItemCount > 0 || Volatile.Read(ref HttpWatch.InFlight) > 0 || now != last)
                 {
                     last = now;
                     quietSince = DateTime.UtcNow;
@@ -384,6 +386,36 @@ namespace Android.Host
             text.AppendLine();
             foreach (var child in view.Shown)
                 Print(child, depth + 1, text);
+        }
+
+        /// <summary>Counts the app's HTTP requests in flight, which the thread pool does not show.</summary>
+        private sealed class HttpWatch : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+        {
+            internal static int InFlight;
+            internal static long Changes;
+
+            public void OnNext(DiagnosticListener listener)
+            {
+                if (listener.Name == "HttpHandlerDiagnosticListener")
+                    listener.Subscribe(this);
+            }
+
+            public void OnNext(KeyValuePair<string, object> e)
+            {
+                if (e.Key.EndsWith("HttpRequestOut.Start"))
+                    Interlocked.Increment(ref InFlight);
+                else if (e.Key.EndsWith("HttpRequestOut.Stop"))
+                    Interlocked.Decrement(ref InFlight);
+                Interlocked.Increment(ref Changes);
+            }
+
+            public void OnCompleted()
+            {
+            }
+
+            public void OnError(Exception error)
+            {
+            }
         }
 
         /// <summary>

@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Text;
 using Android.Host;
+using Conference.Shared.Repositories;
+using Conference.Shared.Services;
 using Xunit;
 
 namespace Conference.Tests
@@ -19,7 +21,8 @@ namespace Conference.Tests
             if (Screen().Contains("[LoginActivity]"))
                 return;
             Step("menu home");
-            Step("tap \"My profile\"");
+            if (Step("tap \"My profile\"").Contains("tag=HelpImage"))
+                Step("tap HelpImage");
             Step("tap btnLogout");
             WaitFor("[LoginActivity]");
         }
@@ -30,7 +33,7 @@ namespace Conference.Tests
         public static string Step(string line)
         {
             var error = Device.Step(line);
-            Assert.True(error == null, line + ": " + error);
+            Assert.True(error == null, line + ": " + error + "; the screen was:\n" + (error == null ? "" : Device.Screen()));
             return Screen();
         }
 
@@ -62,21 +65,32 @@ namespace Conference.Tests
         }
 
         /// <summary>
-        /// Signs in as the sample user unless the app is signed in already.
+        /// Signs in as the sample user unless the app is signed in already, with its data (the
+        /// service tests share the app's database and may have emptied it or signed out).
         /// </summary>
         public static void EnsureSignedIn()
         {
-            if (Screen().Contains("[LoginActivity]"))
-                SignIn();
+            var auth = new AuthService(new Online());
+            if (!Screen().Contains("[LoginActivity]") && auth.IsAuthAsync().Result
+                && new PresentationRepository().GetItemsAsync().Result.Count > 0)
+                return;
+            // Without a token (a refused sign-in clears it) the server refuses the app's logout.
+            if (!auth.IsAuthAsync().Result)
+                Assert.True(auth.LoginAsync("CONF1", "anna", "secret").Result);
+            SignIn();
         }
 
         /// <summary>
-        /// Opens a module from the side menu by its title, e.g. "Notes".
+        /// Opens a module from the side menu by its title, e.g. "Notes", at its first screen
+        /// (the menu only closes on the module already selected, so another one opens first).
         /// </summary>
         public static string Open(string module)
         {
             EnsureSignedIn();
             Step("menu home");
+            Step(module == "Log" ? "tap Notes" : "tap Log");
+            Step("menu home");
+            seen.Clear();
             return Step("tap \"" + module + "\"");
         }
 
