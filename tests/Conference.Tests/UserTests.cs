@@ -82,6 +82,16 @@ namespace Conference.Tests
         }
 
         [Fact]
+        public void EventPageFromTheAgendaShowsTheVenueAndWritesToSupport()
+        {
+            Ui.Open("Agenda");
+            Ui.Step("menu menu_event");
+            var page = Ui.WaitFor("#mainToolbar \"Open Source Days 2027\"");
+            Assert.Contains("#txtLocationAddress \"Main Street 1, Prague\"", page);
+            Assert.Contains("[intent] android.intent.action.SENDTO mailto:help@conference-app.example", Ui.Step("tap txtEmail"));
+        }
+
+        [Fact]
         public async Task LogListsEntriesAndClearingEmptiesIt()
         {
             var message = "Test failure " + Guid.NewGuid().ToString("N").Substring(0, 8);

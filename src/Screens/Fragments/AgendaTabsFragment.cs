@@ -34,6 +34,7 @@ namespace Conference.Screens.Fragments
         {
             base.OnCreate(savedInstanceState);
             hideDropdownPicker = false;
+            HasOptionsMenu = true;
 
             eventService = new EventService(ConnectivityHelper);
             presentationService = new PresentationService(ConnectivityHelper);
@@ -147,6 +148,21 @@ namespace Conference.Screens.Fragments
             selectedDay = e.Tab.Position;
             SaveState(SELECTED_DAY, selectedDay);
             await ShowPageSafeAsync();
+        }
+
+        public override void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater)
+        {
+            base.OnCreateOptionsMenu(menu, inflater);
+            inflater.Inflate(Resource.Menu.agenda, menu);
+        }
+
+        /// <summary>The event's own page (venue, contacts, description) opens from the agenda.</summary>
+        public override bool OnOptionsItemSelected(IMenuItem item)
+        {
+            if (item.ItemId != Resource.Id.menu_event)
+                return base.OnOptionsItemSelected(item);
+            FragmentActivity?.StartFragment(new EventFragment());
+            return true;
         }
 
         private async void picker_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
