@@ -3,7 +3,6 @@
 // a host starts the app, feeds it a user's steps and reads the screen.
 using System;
 using System.Collections.Generic;
-using DiagnosticListener = System.Diagnostics.DiagnosticListener;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -16,6 +15,7 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Nito.AsyncEx;
+using DiagnosticListener = System.Diagnostics.DiagnosticListener;
 
 namespace Android.Host
 {
