@@ -70,12 +70,13 @@ namespace Conference.Tests
         /// </summary>
         public static void EnsureSignedIn()
         {
+            var onLogin = Screen().Contains("[LoginActivity]");
             var auth = new AuthService(new Online());
-            if (!Screen().Contains("[LoginActivity]") && auth.IsAuthAsync().Result
-                && new PresentationRepository().GetItemsAsync().Result.Count > 0)
+            var hasToken = auth.IsAuthAsync().Result;
+            if (!onLogin && hasToken && new PresentationRepository().GetItemsAsync().Result.Count > 0)
                 return;
             // Without a token (a refused sign-in clears it) the server refuses the app's logout.
-            if (!auth.IsAuthAsync().Result)
+            if (!hasToken)
                 Assert.True(auth.LoginAsync("CONF1", "anna", "secret").Result);
             SignIn();
         }
