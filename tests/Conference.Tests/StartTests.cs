@@ -1,6 +1,10 @@
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Conference.Shared.Helpers;
+using Conference.Shared.Model;
 using Conference.Shared.Repositories;
+using Conference.Shared.Services;
 using Xunit;
 
 namespace Conference.Tests
@@ -36,6 +40,29 @@ namespace Conference.Tests
             Ui.Step("menu home");
             Ui.Step("tap Agenda");
             Ui.WaitFor("Welcome and keynote");
+        }
+
+        [Fact]
+        public async Task OpenedModulesReachTheServerWithTheNextSync()
+        {
+            Ui.EnsureSignedIn();
+            var before = await ServerVisitsAsync();
+
+            Ui.Open("Messages");
+            Ui.Open("Sponsors");
+            Ui.Open("Notes");
+            await new DataService(null, new Online(), new Reminders()).RunAsync(forceRun: true);
+
+            var after = await ServerVisitsAsync();
+            foreach (var module in new[] { ModuleType.Message, ModuleType.Sponsor, ModuleType.Note })
+                Assert.True(after.Count(x => x.Module == module) > before.Count(x => x.Module == module), module + " was not sent");
+            Assert.Empty(await new LogModuleRepository().GetItemsAsync());
+        }
+
+        static async Task<List<LogModule>> ServerVisitsAsync()
+        {
+            using (var client = new ApiClient(new Online()))
+                return await client.GetAsync<List<LogModule>>(LogModuleService.URL_LOGMODULE, true);
         }
     }
 }

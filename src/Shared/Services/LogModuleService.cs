@@ -98,7 +98,8 @@ namespace Conference.Shared.Services
 				{
 					Module = moduleType,
 					UserID = user.UserID,
-					RecordType = RecordType.None
+					RecordType = RecordType.None,
+					IsDirty = true
 				});
 			}
 			catch(Exception ex)
@@ -120,7 +121,8 @@ namespace Conference.Shared.Services
 					Module = moduleType,
 					UserID = user.UserID,
 					RecordType = recordType,
-					RecordID = recordID
+					RecordID = recordID,
+					IsDirty = true
 				});
 			}
 			catch (Exception ex)
