@@ -33,6 +33,14 @@ namespace Android.App
     {
     }
 
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public sealed class IntentFilterAttribute : Attribute
+    {
+        public IntentFilterAttribute(string[] actions)
+        {
+        }
+    }
+
     public enum Result
     {
         Canceled = 0,
@@ -462,14 +470,54 @@ namespace Android.App
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags) => new PendingIntent { Intent = intent, RequestCode = requestCode };
     }
 
-    /// <summary>Alarms are recorded on the screen text when they are set or cancelled.</summary>
+    /// <summary>
+    /// Alarms are recorded on the screen text when they are set; each sends its broadcast at its
+    /// trigger time (at once when that has passed) unless it is cancelled or set again before,
+    /// an alarm being its intent's action and its request code.
+    /// </summary>
     public class AlarmManager : Java.Lang.Object
     {
-        public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation) =>
+        // A timer can wait about 49 days at most; a later alarm waits again when that has passed.
+        private const long LongestWait = 0xfffffffe;
+        private static readonly Dictionary<(string, int), System.Threading.Timer> alarms = new Dictionary<(string, int), System.Threading.Timer>();
+
+        public void Set(AlarmType type, long triggerAtMillis, PendingIntent operation)
+        {
             Device.Record("alarm", $"{operation.Intent.Action} #{operation.RequestCode} at {DateTimeOffset.FromUnixTimeMilliseconds(triggerAtMillis).UtcDateTime:yyyy-MM-dd HH:mm} UTC");
+            var key = (operation.Intent.Action, operation.RequestCode);
+            lock (alarms)
+            {
+                Cancel(operation);
+                System.Threading.Timer timer = null;
+                timer = new System.Threading.Timer(_ =>
+                {
+                    lock (alarms)
+                    {
+                        if (!alarms.TryGetValue(key, out var current) || current != timer)
+                            return;
+                        var wait = triggerAtMillis - DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+                        if (wait > 0)
+                        {
+                            timer.Change(Math.Min(wait, LongestWait), System.Threading.Timeout.Infinite);
+                            return;
+                        }
+                        alarms.Remove(key);
+                        timer.Dispose();
+                    }
+                    Device.Application.SendBroadcast(operation.Intent);
+                });
+                alarms[key] = timer;
+                timer.Change(0, System.Threading.Timeout.Infinite);
+            }
+        }
 
         public void Cancel(PendingIntent operation)
         {
+            lock (alarms)
+            {
+                if (alarms.Remove((operation.Intent.Action, operation.RequestCode), out var timer))
+                    timer.Dispose();
+            }
         }
     }
 }

@@ -75,7 +75,10 @@ namespace Android.Content
             return new ComponentName();
         }
 
-        /// <summary>Delivers the intent to every registered receiver whose filter has its action, on the UI thread.</summary>
+        /// <summary>
+        /// Delivers the intent, on the UI thread, to every registered receiver whose filter has
+        /// its action, and to a new instance of each receiver the manifest declares for it.
+        /// </summary>
         public void SendBroadcast(Intent intent)
         {
             Device.Post(() =>
@@ -83,6 +86,8 @@ namespace Android.Content
                 foreach (var receiver in Device.Receivers.ToList())
                     if (receiver.Filter.Actions.Contains(intent.Action))
                         receiver.OnReceive(receiver.Context, intent);
+                foreach (var type in Device.DeclaredReceivers(intent.Action))
+                    ((BroadcastReceiver)Activator.CreateInstance(type)).OnReceive(Device.Application, intent);
             });
         }
 
@@ -236,6 +241,11 @@ namespace Android.Content
         }
 
         public void AddAction(string action) => Actions.Add(action);
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class BroadcastReceiverAttribute : Attribute
+    {
     }
 
     public abstract class BroadcastReceiver : Java.Lang.Object

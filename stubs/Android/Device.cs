@@ -47,6 +47,18 @@ namespace Android.Host
         internal static Activity Top => Activities.LastOrDefault();
 
         /// <summary>
+        /// The app's receivers that the manifest declares for an action, a class written as
+        /// Xamarin writes it: its namespace in lower case, then its name.
+        /// </summary>
+        internal static IEnumerable<Type> DeclaredReceivers(string action)
+        {
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            return Manifest.Descendants("receiver")
+                .Where(r => r.Descendants("action").Any(a => (string)a.Attribute(android + "name") == action))
+                .Select(r => AppAssembly.GetTypes().First(t => string.Equals(t.FullName, (string)r.Attribute(android + "name"), StringComparison.OrdinalIgnoreCase)));
+        }
+
+        /// <summary>
         /// Starts the app as Android does: the application object first, then the launcher
         /// activity (if any), both on the UI thread.
         /// </summary>

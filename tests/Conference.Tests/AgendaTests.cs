@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using Conference.Services;
 using Conference.Shared.Helpers;
 using Conference.Shared.Model;
 using Conference.Shared.Repositories;
@@ -122,6 +124,25 @@ namespace Conference.Tests
             Assert.DoesNotContain("Hall " + id, Ui.Screen());
             Assert.DoesNotContain(await new ScheduleRepository().GetItemsAsync(), x => x.ID == meeting.ID);
             Assert.DoesNotContain(await ServerScheduleAsync(), x => x.ScheduleID == meeting.ScheduleID);
+        }
+
+        [Fact]
+        public async Task ReminderDueNowShowsItsNotificationUnlessTheEntryIsDeletedFirst()
+        {
+            Ui.EnsureSignedIn();
+            var schedule = new ScheduleService(new Online(), new ReminderService(Android.App.Application.Context));
+            // One minute ahead, with a reminder one minute before: due within a second.
+            var entry = new Schedule { PresentationID = 8, Location = "Gate " + id, Reminder = 1 };
+            entry.DateFromUnix = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 61;
+
+            await schedule.SaveAsync(entry);
+            Ui.WaitFor("[notification] Starting soon: Gate " + id, 10);
+
+            entry.DateFromUnix = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 61;
+            await schedule.SaveAsync(entry);
+            await schedule.DeleteAsync(entry.ID);
+            Thread.Sleep(2000);
+            Assert.DoesNotContain("[notification] Starting soon: Gate " + id, Ui.Screen());
         }
     }
 }
