@@ -40,6 +40,20 @@ namespace Conference.Tests
         }
 
         [Fact]
+        public void PeersFromPeopleListEveryAttendeeAndSearchTheirCompany()
+        {
+            Ui.Open("People");
+            Ui.Step("menu menu_peer");
+            Assert.Contains("#name \"Marek Dvorak\"", Ui.WaitFor("#mainToolbar \"Peers\""));
+            Ui.Step("tap android:search_button");
+
+            var found = Ui.Step("type android:search_src_text cloudlab");
+            Assert.Contains("#name \"Dr. Jana Novakova\"", found);
+            Assert.Contains("#name \"Priya Raman\"", found);
+            Assert.DoesNotContain("Marek Dvorak", found);
+        }
+
+        [Fact]
         public async Task PersonDetailShowsTheSyncedDataAndOpensANoteForThem()
         {
             Ui.Open("People");

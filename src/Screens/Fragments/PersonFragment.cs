@@ -132,12 +132,22 @@ namespace Conference.Screens.Fragments
 
             base.OnCreateOptionsMenu(menu, inflater);
 
-            // The search view is added only while the menu is empty, so a repeated call does not
-            // add a second one.
+            // The search view and the peers item are added only while the menu is empty, so a
+            // repeated call does not add a second one.
             if (menu.Size() == 0)
             {
                 CreateSearchView(menu, Resource.String.search_menu_delegates, this, searchText);
+                inflater.Inflate(Resource.Menu.people, menu);
             }
+        }
+
+        /// <summary>The peers, every attendee searched through the search index, open from People.</summary>
+        public override bool OnOptionsItemSelected(IMenuItem item)
+        {
+            if (item.ItemId != Resource.Id.menu_peer)
+                return base.OnOptionsItemSelected(item);
+            FragmentActivity?.StartFragment(new PeerFragment());
+            return true;
         }
 
         void delegate_Click(object sender, EventArgs e)
