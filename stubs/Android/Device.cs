@@ -42,7 +42,10 @@ namespace Android.Host
 
         internal static string ResourceDir => Path.Combine(AppContext.BaseDirectory, "Resources");
 
-        internal static XElement Manifest => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root;
+        /// <summary>The app's AndroidManifest.xml, read once (broadcasts look up its receivers).</summary>
+        private static readonly Lazy<XElement> manifest = new Lazy<XElement>(() => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "AndroidManifest.xml")).Root);
+
+        internal static XElement Manifest => manifest.Value;
 
         internal static Activity Top => Activities.LastOrDefault();
 
