@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -47,13 +48,16 @@ namespace Conference.Tests
         {
             Ui.EnsureSignedIn();
             var before = await ServerVisitsAsync();
+            var start = DateTime.Now.FromLocalTimeToUnixTime(true);
 
             Ui.Open("Messages");
             Ui.Open("Sponsors");
             Ui.Open("Notes");
             await new DataService(null, new Online(), new Reminders()).RunAsync(forceRun: true);
+            var end = DateTime.Now.FromLocalTimeToUnixTime(true);
 
             var after = await ServerVisitsAsync();
+            Assert.All(after.Skip(before.Count), x => Assert.InRange(x.DateUnix, start, end));
             foreach (var module in new[] { ModuleType.Message, ModuleType.Sponsor, ModuleType.Note })
                 Assert.True(after.Count(x => x.Module == module) > before.Count(x => x.Module == module), module + " was not sent");
             Assert.Empty(await new LogModuleRepository().GetItemsAsync());

@@ -96,6 +96,7 @@ namespace Conference.Shared.Services
 				Analytics.TrackEvent("visit: " + moduleType.ToString());
 				await LogModuleRepo.InsertAsync(new Model.LogModule()
 				{
+					DateUnix = DateTime.Now.FromLocalTimeToUnixTime(true),
 					Module = moduleType,
 					UserID = user.UserID,
 					RecordType = RecordType.None,
@@ -118,6 +119,7 @@ namespace Conference.Shared.Services
 
 				await LogModuleRepo.InsertAsync(new Model.LogModule()
 				{
+					DateUnix = DateTime.Now.FromLocalTimeToUnixTime(true),
 					Module = moduleType,
 					UserID = user.UserID,
 					RecordType = recordType,
