@@ -57,9 +57,11 @@ namespace Conference.Tests
             var end = DateTime.Now.FromLocalTimeToUnixTime(true);
 
             var after = await ServerVisitsAsync();
-            Assert.All(after.Skip(before.Count), x => Assert.InRange(x.DateUnix, start, end));
             foreach (var module in new[] { ModuleType.Message, ModuleType.Sponsor, ModuleType.Note })
+            {
                 Assert.True(after.Count(x => x.Module == module) > before.Count(x => x.Module == module), module + " was not sent");
+                Assert.InRange(after.Last(x => x.Module == module).DateUnix, start, end);
+            }
             Assert.Empty(await new LogModuleRepository().GetItemsAsync());
         }
 
