@@ -152,7 +152,7 @@ namespace Conference.Adapters
             ViewHolder holder = v.Tag as ViewHolder;
             if (holder == null) return;
 
-            if (holder.AdapterPosition < Items.Count)
+            if (holder.AdapterPosition >= 0 && holder.AdapterPosition < Items.Count)
                 OnItemClick.Invoke(Items[holder.AdapterPosition]);
         }
 
@@ -166,7 +166,7 @@ namespace Conference.Adapters
             ViewHolder holder = v.Tag as ViewHolder;
             if (holder == null) return;
 
-            if (holder.AdapterPosition < Items.Count)
+            if (holder.AdapterPosition >= 0 && holder.AdapterPosition < Items.Count)
                 OnChangeSchedule.Invoke(sender as AppCompatImageButton, Items[holder.AdapterPosition]);
         }
 

@@ -97,7 +97,7 @@ namespace Conference.Adapters
 				: base(rootView)
 			{
 				Image = rootView.FindViewById<ImageView>(Resource.Id.icon);
-				Title = rootView.FindViewById<TextView>(2131231080);
+				Title = rootView.FindViewById<TextView>(Resource.Id.title);
 			}
 		}
 

@@ -267,11 +267,11 @@ namespace Conference.Adapters
                 // look faded.
                 if (message.WasSend && !message.HasSendFailed)
                 {
-                    viewHolder.Message.Background.SetAlpha(255);
+                    viewHolder.Message.Background.Mutate().SetAlpha(255);
                 }
                 else
                 {
-                    viewHolder.Message.Background.SetAlpha(80);
+                    viewHolder.Message.Background.Mutate().SetAlpha(80);
                 }
             }
             else
@@ -401,6 +401,8 @@ namespace Conference.Adapters
             if (viewParent != null)
             {
                 var viewHolder = viewParent.Tag as ViewHolder;
+                if (viewHolder == null || viewHolder.AdapterPosition < 0)
+                    return;
                 var message = this.Items[viewHolder.AdapterPosition];
                 OnScheduleClick?.Invoke(message);
             }
@@ -419,6 +421,8 @@ namespace Conference.Adapters
             if (viewParent != null)
             {
                 var viewHolder = viewParent.Tag as ViewHolder;
+                if (viewHolder == null || viewHolder.AdapterPosition < 0)
+                    return;
                 var message = this.Items[viewHolder.AdapterPosition];
                 OnResendMessage?.Invoke(message);
             }

@@ -181,10 +181,11 @@ namespace Conference.Adapters
 
         protected override void PublishResults(ICharSequence constraint, FilterResults results)
         {
-            // A null Items list also lands here with a count of 0. Matches keeps its previous
-            // value, and the adapter is only invalidated.
+            // A null Items list also lands here with a count of 0. Matches is emptied, so no
+            // earlier suggestion stays, and the adapter is invalidated.
             if (results.Count == 0)
             {
+                adapter.Matches = null;
                 adapter.NotifyDataSetInvalidated();
             }
             else

@@ -23,8 +23,7 @@ namespace Conference.Adapters
         public List<Presentation> Items
         {
             get { return presentations; }
-            // The filter keeps the list it was given when first created, so a list assigned here
-            // later is not searched by an existing filter.
+            // The filter reads this list each time it runs, so a list assigned later is searched.
             set { presentations = value; NotifyDataSetChanged(); }
         }
 
@@ -88,7 +87,7 @@ namespace Conference.Adapters
         {
             get
             {
-                // Created lazily once, capturing the current presentations list reference.
+                // Created lazily once; it searches Items as it is when filtering runs.
                 if (filter == null)
                     filter = new PresentationFilter(this, presentations);
 

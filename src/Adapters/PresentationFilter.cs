@@ -27,6 +27,8 @@ namespace Conference.Adapters
             // ignores case.
             string value = constraint?.ToString().ToLower();
             FilterResults results = new FilterResults();
+            // The adapter's current list, which may have been assigned after this filter was made.
+            presentations = adapter.Items;
 
             if (presentations == null)
                 return results;
@@ -77,10 +79,11 @@ namespace Conference.Adapters
 
         protected override void PublishResults(ICharSequence constraint, FilterResults results)
         {
-            // With no results Matches is left as it was; the invalidate call tells the view to
-            // drop its current data.
+            // With no results Matches is emptied; the invalidate call tells the view to drop its
+            // current data.
             if (results.Count == 0)
             {
+                adapter.Matches = null;
                 adapter.NotifyDataSetInvalidated();
             }
             else

@@ -101,6 +101,8 @@ namespace Conference.Adapters
             // Assumes the button sits exactly two levels below the row root, whose Tag is set
             // during binding; changing the row layout's nesting breaks this lookup.
             var vh = (((View)btn.Parent.Parent).Tag as ViewHolder);
+            if (vh.AdapterPosition < 0)
+                return;
             var item = Items[vh.AdapterPosition];
 
             if (OnLikeChange != null)

@@ -116,7 +116,9 @@ namespace Conference.Adapters
             {
                 var viewHolder = viewParent.Tag as ViewHolder;
                 // AdapterPosition is read at click time, so it reflects inserts and removals made
-                // since binding.
+                // since binding; it is -1 while the row is being removed.
+                if (viewHolder.AdapterPosition < 0)
+                    return;
                 var person = this.Items[viewHolder.AdapterPosition];
                 // The person is removed before the event fires, so subscribers see the list
                 // without them.

@@ -105,7 +105,7 @@ namespace Conference.Adapters
             // the row was bound.
             var holder = (sender as View).Tag as ViewHolder;
             
-            if (OnItemClick != null)
+            if (OnItemClick != null && holder.AdapterPosition >= 0)
                 OnItemClick(Items[holder.AdapterPosition]);
         }
 
@@ -114,9 +114,9 @@ namespace Conference.Adapters
             // The button's grandparent must be the item view, whose Tag holds the holder set in
             // OnBindViewHolder. Changing the cell_schedule nesting breaks this lookup.
             var holder = ((sender as AppCompatImageButton).Parent.Parent as View).Tag as ViewHolder;
-            // AdapterPosition can lag behind Items after a removal. A position past the end is
-            // logged instead of indexing out of range.
-            if (holder.AdapterPosition < Items.Count)
+            // AdapterPosition can lag behind Items after a removal, or be -1 while the row is
+            // removed. A position outside the list is logged instead of indexing out of range.
+            if (holder.AdapterPosition >= 0 && holder.AdapterPosition < Items.Count)
                 OnRemoveFromSchedule(Items[holder.AdapterPosition]);
             else
                 LogService.Error(this, $"Adapter position: {holder.AdapterPosition}, Item count: {Items.Count}", null);

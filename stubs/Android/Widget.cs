@@ -989,6 +989,9 @@ namespace Android.Graphics.Drawables
         {
         }
 
+        /// <summary>Each view here has a drawable of its own, so it is already safe to change.</summary>
+        public Drawable Mutate() => this;
+
         public void SetTint(int tintColor)
         {
         }

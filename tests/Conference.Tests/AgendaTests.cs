@@ -69,6 +69,10 @@ namespace Conference.Tests
         {
             Ui.Open("My schedule");
             NewMeeting("Terrace " + id);
+            // A name that matches nobody leaves none of the earlier suggestions.
+            Assert.DoesNotContain("\"Tomas Berg\"", Ui.Step("type autocomplete Zq"));
+            Ui.Step("type autocomplete Tom");
+            Ui.Step("item autocomplete 0");
             Ui.Step("tap etDate");
             Ui.Step("type android:date_picker 2027-06-20");
             Ui.Step("button positive");
