@@ -123,13 +123,14 @@ namespace Conference.Screens.Activities
         }
 
         /// <summary>
-        /// Gets the active fragment on screen by getting the last fragment in the backstack and returning it    
+        /// Gets the active fragment on screen by getting the last fragment added and returning it    
         /// </summary>
         protected global::Android.Support.V4.App.Fragment GetActiveFragment() {
-            // Returns null when the back stack is empty.
+            // Returns null when the back stack is empty. Replaced fragments leave the live list, so
+            // it can be shorter than the back stack.
             int count = this.SupportFragmentManager.BackStackEntryCount;
             if (count > 0) {
-                return this.SupportFragmentManager.Fragments[count - 1];
+                return this.SupportFragmentManager.Fragments.LastOrDefault();
             }
             return null;
         }

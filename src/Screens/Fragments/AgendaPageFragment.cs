@@ -198,7 +198,8 @@ namespace Conference.Screens.Fragments
 		private async void adapter_OnChangeSchedule(ImageButton sender, Presentation presentation)
 		{
 			AlertDialogFragment dialog = null;
-			if (presentation.IsScheduled)
+			var isScheduled = presentation.IsScheduled;
+			if (isScheduled)
 			{
 				dialog = AlertDialogFragment.NewInstance(
 					GetRemoveMessage(presentation),
@@ -219,9 +220,9 @@ namespace Conference.Screens.Fragments
 			{
 				try
 				{
-					// Checked again on confirmation, so the action matches the state at that
-					// moment rather than when the dialog opened.
-					if (presentation.IsScheduled)
+					// The state read when the dialog opened, so the action is the one the dialog
+					// offered even if another dialog changed it meanwhile.
+					if (isScheduled)
 					{
 						await scheduleService.UnscheduleAsync(presentation);
 						// Only the time adapter raises OnChangeSchedule, so it is the one set in
@@ -237,6 +238,7 @@ namespace Conference.Screens.Fragments
 				catch (Exception ex)
 				{
 					LogService.Error(this, ex);
+					ToastHelper.ShowError(Activity, ex);
 				}
 			};
 

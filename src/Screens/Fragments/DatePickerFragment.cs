@@ -63,9 +63,9 @@ namespace Conference.Screens.Fragments
 
 		public void OnDateSet(DatePicker view, int year, int monthOfYear, int dayOfMonth)
 		{
-			// The picker reports a zero-based month, so 11 becomes December (12). Invoking with no
-			// subscriber throws.
-			this.OnDatePicked.Invoke(new DateTime(year, monthOfYear + 1, dayOfMonth));
+			// The picker reports a zero-based month, so 11 becomes December (12). With no
+			// subscriber (the dialog was recreated) the pick is ignored.
+			this.OnDatePicked?.Invoke(new DateTime(year, monthOfYear + 1, dayOfMonth));
 		}
 	}
 }

@@ -72,13 +72,14 @@ namespace Conference.Screens.Fragments
 
         /// <summary>
         /// Saves the current answers without validation, so a half-filled form survives leaving the
-        /// screen. A form that is missing or already sent is not saved.
+        /// screen. A form that is missing, already sent or not drawn yet (its views hold no answers
+        /// to save over the earlier ones) is not saved.
         /// </summary>
         public override void OnPause()
         {
             base.OnPause();
 
-            if (evaluationForm != null && !evaluationForm.IsSubmitted)
+            if (evaluationForm != null && !evaluationForm.IsSubmitted && evaluationFormLayout.ChildCount > 0)
             {
                 // Passing false skips the required-question check. Without it GetResults would
                 // return null for an incomplete form and the partial answers would be lost.
@@ -160,6 +161,8 @@ namespace Conference.Screens.Fragments
 
             txtEmpty.Visibility = ViewStates.Gone;
             evaluationFormLayout.Visibility = ViewStates.Visible;
+            // Drawn on every start: the views of the previous start go first.
+            evaluationFormLayout.RemoveAllViews();
 
             int margin = (int)Resources.GetDimension(Resource.Dimension.medium_margin);
             int smallMargin = (int)Resources.GetDimension(Resource.Dimension.small_margin);
@@ -541,7 +544,7 @@ namespace Conference.Screens.Fragments
         private List<EvaluationFormResult> GetResults(bool validate = true)
         {
             List<EvaluationFormResult> results = new List<EvaluationFormResult>();
-            foreach (var question in evaluationForm.EvaluationFormQuestions)
+            foreach (var question in evaluationForm.EvaluationFormQuestions ?? new List<EvaluationFormQuestion>())
             {
                 List<View> views = GetViewsByTag(evaluationFormLayout, question.EvaluationFormQuestionID.ToString());
 

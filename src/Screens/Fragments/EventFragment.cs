@@ -204,31 +204,31 @@ namespace Conference.Screens.Fragments
 
         /// <summary>
         /// These handlers read ev, which is set only after the load in OnStart; a tap before it
-        /// finishes finds it unset.
+        /// finishes, or after it failed, finds it unset and does nothing.
         /// </summary>
         void btnLinkedin_Click(object sender, EventArgs e)
         {
-            SocialHelper.OpenLinkedin(Activity, ev.LinkedIn, ev.LinkedInUri);
+            SocialHelper.OpenLinkedin(Activity, ev?.LinkedIn, ev?.LinkedInUri);
         }
 
         void btnXing_Click(object sender, EventArgs e)
         {
-            SocialHelper.OpenXing(Activity, ev.Xing, null);
+            SocialHelper.OpenXing(Activity, ev?.Xing, null);
         }
 
         void btnFacebook_Click(object sender, EventArgs e)
         {
-            SocialHelper.OpenFacebook(Activity, ev.Facebook, ev.FacebookUri);
+            SocialHelper.OpenFacebook(Activity, ev?.Facebook, ev?.FacebookUri);
         }
 
         void btnTwitter_Click(object sender, EventArgs e)
         {
-            SocialHelper.OpenTwitter(Activity, ev.Twitter, ev.TwitterUri);
+            SocialHelper.OpenTwitter(Activity, ev?.Twitter, ev?.TwitterUri);
         }
 
         void btnWebsite_Click(object sender, EventArgs e)
         {
-            SocialHelper.OpenWebsite(Activity, ev.Website);
+            SocialHelper.OpenWebsite(Activity, ev?.Website);
         }
     }
 }

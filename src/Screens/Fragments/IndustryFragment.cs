@@ -136,8 +136,9 @@ namespace Conference.Screens.Fragments
                 int id = searchView.Context.Resources.GetIdentifier("android:id/search_src_text", null, null);
                 var searchEditText = searchView.FindViewById<TextView>(id);
                 // Setting the text below raises OnQueryTextChange, which sees this flag cleared,
-                // skips filtering and sets the flag back.
-                userTyping = false;
+                // skips filtering and sets the flag back; the same text raises nothing, so the
+                // flag stays set.
+                userTyping = searchEditText.Text == selectedIndustry.Title;
                 searchEditText.Text = selectedIndustry.Title;
                 // With empty search text, UpdateVisibility shows the delegate list instead of the
                 // suggestions.

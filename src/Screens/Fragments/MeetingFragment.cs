@@ -358,6 +358,7 @@ namespace Conference.Screens.Fragments
                 else
                 {
                     ToastHelper.ShowError(Activity, GetString(Resource.String.error_load_schedules));
+                    ProgressBarActivity?.HideProgressBar();
                     Activity?.OnBackPressed();
                     return;
                 }

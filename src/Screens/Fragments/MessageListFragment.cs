@@ -116,7 +116,7 @@ namespace Conference.Screens.Fragments
             var message = new MessageViewModel
             {
                 IsMyMessage = true,
-                PictureLocalPath = user.PictureLocalPath,
+                PictureLocalPath = user?.PictureLocalPath,
                 Text = etMessage.Text.Trim('\n', '\r')
             };
 
@@ -257,13 +257,13 @@ namespace Conference.Screens.Fragments
             {
                 // Removing first and reading the last remaining item makes the new parent the
                 // message before it, then the message moves to the end. If it was the only
-                // message, Items is empty and the index is -1.
+                // message, there is no parent and 0 is sent, as for a first message.
                 this.adapter.Remove(message);
-                var parentMessage = this.adapter.Items[this.adapter.Items.Count - 1];
+                var parentMessage = this.adapter.Items.LastOrDefault();
                 this.adapter.Add(message, this.messageList);
                 try
                 {
-                    var messageSended = await messageService.ResendMessageAsync(message.ID, parentMessage.MessageID);
+                    var messageSended = await messageService.ResendMessageAsync(message.ID, parentMessage?.MessageID ?? 0);
 
                     message.WasSend = true;
                     message.HasSendFailed = false;

@@ -359,7 +359,8 @@ namespace Conference.Screens.Fragments
         private async void btnAddToSchedule_Click(object sender, EventArgs e)
         {
             AlertDialogFragment alert = null;
-            if (presentation.IsScheduled)
+            var isScheduled = presentation.IsScheduled;
+            if (isScheduled)
             {
                 if(presentation.IsNetworkOpportunity)
                 {
@@ -392,9 +393,9 @@ namespace Conference.Screens.Fragments
                 {
                     try
                     {
-                        // IsScheduled is read again when OK is pressed, so the action matches the
-                        // state at confirmation time.
-                        if (presentation.IsScheduled)
+                        // IsScheduled as read when the dialog opened, so the action is the one the
+                        // dialog offered.
+                        if (isScheduled)
                         {
                             await scheduleService.UnscheduleAsync(presentation);
                         }
@@ -404,12 +405,13 @@ namespace Conference.Screens.Fragments
                         }
 
                         // Runs only if the schedule call succeeds. On failure the error is logged
-                        // and the button text stays as it was, with no message shown to the user.
+                        // and shown, and the button text stays as it was.
                         UpdateScheduleButton();
                     }
                     catch (Exception ex)
                     {
                         Shared.Services.LogService.Error(this, ex);
+                        ToastHelper.ShowError(Activity, ex);
                     }
                 };
             }

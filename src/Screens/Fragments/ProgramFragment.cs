@@ -125,7 +125,8 @@ namespace Conference.Screens.Fragments
         private async void adapter_OnChangeSchedule(ImageButton sender, Presentation presentation)
         {
             AlertDialogFragment alert = null;
-            if (presentation.IsScheduled)
+            var isScheduled = presentation.IsScheduled;
+            if (isScheduled)
             {
                 alert = AlertDialogFragment.NewInstance(GetRemoveMessage(presentation), GetString(Resource.String.dialog_ok_button), null, true);
             }
@@ -134,21 +135,29 @@ namespace Conference.Screens.Fragments
                 alert = AlertDialogFragment.NewInstance(await GetAddMessageAsync(presentation), GetString(2131558716), null, false);
             }
 
-            // Unlike the detail screen, this callback has no try/catch, and the button animates
+            // As on the detail screen, a failure is shown and logged, and the button animates
             // only after the schedule call completes.
             alert.OnPositive += async delegate
             {
-                // IsScheduled is checked again on confirm, so the action matches the state when OK
-                // is pressed.
-                if (presentation.IsScheduled)
+                try
                 {
-                    await scheduleService.UnscheduleAsync(presentation);
-                    agendaTimeAdapter.AnimateScheduleButtonToAdd(sender);
+                    // IsScheduled as read when the dialog opened, so the action is the one the
+                    // dialog offered.
+                    if (isScheduled)
+                    {
+                        await scheduleService.UnscheduleAsync(presentation);
+                        agendaTimeAdapter.AnimateScheduleButtonToAdd(sender);
+                    }
+                    else
+                    {
+                        await scheduleService.ScheduleAsync(presentation);
+                        agendaTimeAdapter.AnimateScheduleButtonToRemove(sender);
+                    }
                 }
-                else
+                catch (System.Exception ex)
                 {
-                    await scheduleService.ScheduleAsync(presentation);
-                    agendaTimeAdapter.AnimateScheduleButtonToRemove(sender);
+                    ToastHelper.ShowError(Activity, ex);
+                    Shared.Services.LogService.Error(this, ex);
                 }
             };
             alert.Show(Activity.SupportFragmentManager, "dialog");

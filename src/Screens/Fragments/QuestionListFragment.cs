@@ -281,12 +281,15 @@ namespace Conference.Screens.Fragments
         }
 
         /// <summary>
-        /// Without a connection this returns before touching the refresh indicator.
+        /// Without a connection this only stops the refresh indicator that a swipe started.
         /// </summary>
         private async Task LoadQuestionsAsync(Int32 presentationId)
         {
             if (!CheckInternetConnection())
+            {
+                refreshLayout.Refreshing = false;
                 return;
+            }
 
             try
             {

@@ -150,23 +150,23 @@ namespace Conference.Screens.Fragments
 
         void btnLinkedin_Click(object sender, EventArgs e)
         {
-            SocialHelper.OpenLinkedin(Activity, ev.LinkedIn, ev.LinkedInUri);
+            SocialHelper.OpenLinkedin(Activity, ev?.LinkedIn, ev?.LinkedInUri);
         }
 
         void btnXing_Click(object sender, EventArgs e)
         {
             // Xing is opened from the name alone; no URI is passed.
-            SocialHelper.OpenXing(Activity, ev.Xing, null);
+            SocialHelper.OpenXing(Activity, ev?.Xing, null);
         }
 
         void btnFacebook_Click(object sender, EventArgs e)
         {
-            SocialHelper.OpenFacebook(Activity, ev.Facebook, ev.FacebookUri);
+            SocialHelper.OpenFacebook(Activity, ev?.Facebook, ev?.FacebookUri);
         }
 
         void btnTwitter_Click(object sender, EventArgs e)
         {
-            SocialHelper.OpenTwitter(Activity, ev.Twitter, ev.TwitterUri);
+            SocialHelper.OpenTwitter(Activity, ev?.Twitter, ev?.TwitterUri);
         }
     }
 }

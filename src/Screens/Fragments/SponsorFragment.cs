@@ -171,7 +171,7 @@ namespace Conference.Screens.Fragments
 
         private void btnSponsorDocument1_Click(object sender, EventArgs e)
         {
-            if (sponsor.SponsorDocuments.Count == 0)
+            if ((sponsor?.SponsorDocuments.Count ?? 0) == 0)
             {
                 return;
             }
@@ -183,7 +183,7 @@ namespace Conference.Screens.Fragments
 
         private void btnSponsorDocument2_Click(object sender, EventArgs e)
         {
-            if (sponsor.SponsorDocuments.Count < 2)
+            if ((sponsor?.SponsorDocuments.Count ?? 0) < 2)
             {
                 return;
             }
@@ -193,7 +193,7 @@ namespace Conference.Screens.Fragments
 
         private void btnSponsorDocument3_Click(object sender, EventArgs e)
         {
-            if (sponsor.SponsorDocuments.Count < 3)
+            if ((sponsor?.SponsorDocuments.Count ?? 0) < 3)
             {
                 return;
             }
@@ -203,7 +203,7 @@ namespace Conference.Screens.Fragments
 
         private void btnSponsorDocument4_Click(object sender, EventArgs e)
         {
-            if (sponsor.SponsorDocuments.Count < 4)
+            if ((sponsor?.SponsorDocuments.Count ?? 0) < 4)
             {
                 return;
             }
@@ -213,7 +213,7 @@ namespace Conference.Screens.Fragments
 
         private void btnSponsorDocument5_Click(object sender, EventArgs e)
         {
-            if (sponsor.SponsorDocuments.Count < 5)
+            if ((sponsor?.SponsorDocuments.Count ?? 0) < 5)
             {
                 return;
             }
@@ -224,8 +224,9 @@ namespace Conference.Screens.Fragments
         private void btnAddNote_Click(object sender, EventArgs e)
         {
             // The note is keyed by sponsor ID plus NoteType.Sponsor, matching the lookup in
-            // LoadDataAsync.
-            FragmentActivity?.StartFragment(NoteFragment.NewInstance(sponsor.SponsorID, NoteType.Sponsor, sponsor.Title));
+            // LoadDataAsync; before the sponsor has loaded there is nothing to key it by.
+            if (sponsor != null)
+                FragmentActivity?.StartFragment(NoteFragment.NewInstance(sponsor.SponsorID, NoteType.Sponsor, sponsor.Title));
         }
 
         private async Task LoadDataAsync()
@@ -440,28 +441,28 @@ namespace Conference.Screens.Fragments
 
 		void btnLinkedin_Click(object sender, EventArgs e)
 		{
-			SocialHelper.OpenLinkedin(Activity, sponsor.LinkedIn, sponsor.LinkedInUri);
+			SocialHelper.OpenLinkedin(Activity, sponsor?.LinkedIn, sponsor?.LinkedInUri);
 		}
 
 		void btnXing_Click(object sender, EventArgs e)
 		{
 			// Xing is opened by its value alone; unlike the other networks no URI is passed.
-			SocialHelper.OpenXing(Activity, sponsor.Xing, null);
+			SocialHelper.OpenXing(Activity, sponsor?.Xing, null);
 		}
 
 		void btnFacebook_Click(object sender, EventArgs e)
 		{
-			SocialHelper.OpenFacebook(Activity, sponsor.Facebook, sponsor.FacebookUri);
+			SocialHelper.OpenFacebook(Activity, sponsor?.Facebook, sponsor?.FacebookUri);
 		}
 
 		void btnTwitter_Click(object sender, EventArgs e)
 		{
-			SocialHelper.OpenTwitter(Activity, sponsor.Twitter, sponsor.TwitterUri);
+			SocialHelper.OpenTwitter(Activity, sponsor?.Twitter, sponsor?.TwitterUri);
 		}
 
 		void btnWebsite_Click(object sender, EventArgs e)
 		{
-			SocialHelper.OpenWebsite(Activity, sponsor.Website);
+			SocialHelper.OpenWebsite(Activity, sponsor?.Website);
 		}
 	}
 }

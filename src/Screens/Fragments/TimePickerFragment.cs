@@ -50,8 +50,9 @@ namespace Conference.Screens.Fragments
         
         public void OnTimeSet(TimePicker view, int hourOfDay, int minute)
         {
-            // Passes the hour in the range 0–23 and the minute through unchanged.
-            OnTimePicked(hourOfDay, minute);
+            // Passes the hour in the range 0–23 and the minute through unchanged; with no
+            // subscriber (the dialog was recreated) the pick is ignored.
+            OnTimePicked?.Invoke(hourOfDay, minute);
         }
     }
 }

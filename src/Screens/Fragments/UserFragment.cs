@@ -301,12 +301,12 @@ namespace Conference.Screens.Fragments
         }
 
         /// <summary>
-        /// Depends on OnStart having loaded user; a click before loading finishes would find it
-        /// still unset.
+        /// Depends on OnStart having loaded user; a click before loading finishes, or after it
+        /// failed, finds it unset and does nothing.
         /// </summary>
         private void btnLinkedin_Click(object sender, EventArgs e)
         {
-            if (!string.IsNullOrWhiteSpace(user.LinkedIn))
+            if (!string.IsNullOrWhiteSpace(user?.LinkedIn))
             {
                 SocialHelper.OpenLinkedin(Activity, user.LinkedIn, user.LinkedInUri);
             }
@@ -314,7 +314,7 @@ namespace Conference.Screens.Fragments
 
         private void btnXing_Click(object sender, EventArgs e)
         {
-            if (!string.IsNullOrWhiteSpace(user.Xing))
+            if (!string.IsNullOrWhiteSpace(user?.Xing))
             {
                 SocialHelper.OpenXing(Activity, user.Xing);
             }
@@ -322,7 +322,7 @@ namespace Conference.Screens.Fragments
 
         private void btnFacebook_Click(object sender, EventArgs e)
         {
-            if (!string.IsNullOrWhiteSpace(user.Facebook))
+            if (!string.IsNullOrWhiteSpace(user?.Facebook))
             {
                 SocialHelper.OpenFacebook(Activity, user.Facebook, user.FacebookUri);
             }
@@ -330,7 +330,7 @@ namespace Conference.Screens.Fragments
 
         private void btnTwitter_Click(object sender, EventArgs e)
         {
-            if (!string.IsNullOrWhiteSpace(user.Twitter))
+            if (!string.IsNullOrWhiteSpace(user?.Twitter))
             {
                 SocialHelper.OpenTwitter(Activity, user.Twitter, user.TwitterUri);
             }
@@ -338,7 +338,7 @@ namespace Conference.Screens.Fragments
 
         private void btnGooglePlus_Click(object sender, EventArgs e)
         {
-            if (!string.IsNullOrWhiteSpace(user.GooglePlus))
+            if (!string.IsNullOrWhiteSpace(user?.GooglePlus))
             {
                 SocialHelper.OpenGooglePlus(Activity, user.GooglePlus);
             }
@@ -346,7 +346,7 @@ namespace Conference.Screens.Fragments
 
         private void btnWebsite_Click(object sender, EventArgs e)
         {
-            if (!string.IsNullOrWhiteSpace(user.Website))
+            if (!string.IsNullOrWhiteSpace(user?.Website))
             {
                 SocialHelper.OpenWebsite(Activity, user.Website);
             }

@@ -91,9 +91,8 @@ namespace Conference.Screens.Views
 
                 section.SetAllCaps(false);
                 section.Id = 100000 + i;
-                // Placeholder Tag until UpdateIndustries assigns a real IndustryID, or -1 for an
-                // unused slot.
-                section.Tag = 1;
+                // The unused-slot marker -1 until UpdateIndustries assigns a real IndustryID.
+                section.Tag = -1;
 
                 var sectionParams = new LinearLayout.LayoutParams(LayoutParams.WrapContent, DimensionHelper.DpToPx(25));
                 sectionParams.SetMargins(0, 0, DimensionHelper.DpToPx(8), 0);

@@ -91,8 +91,8 @@ namespace Conference.Screens.Views
 
                 section.SetAllCaps(false);
                 section.Id = 100000 + i;
-                // Placeholder Tag until UpdateTags assigns a real TagID, or -1 for an unused slot.
-                section.Tag = 1;
+                // The unused-slot marker -1 until UpdateTags assigns a real TagID.
+                section.Tag = -1;
                 var sectionParams = new LinearLayout.LayoutParams(LayoutParams.WrapContent, DimensionHelper.DpToPx(25));
                 sectionParams.SetMargins(0, 0, DimensionHelper.DpToPx(8), 0);
                 section.LayoutParameters = sectionParams;
