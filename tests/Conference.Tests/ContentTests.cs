@@ -135,6 +135,8 @@ namespace Conference.Tests
             Ui.WaitFor("Please fill in the #evaluation " + id);
             Ui.Step("tap \"Please fill in the #evaluation " + id + "\"");
             Ui.WaitFor("How would you rate the event overall?");
+            // Leaving the app and coming back loads the form again; it is drawn once.
+            Assert.Equal(2, Ui.LeaveAndReturn().Split("How would you rate the event overall?").Length);
 
             Ui.Step("tap Send");
             Ui.WaitFor("Please answer required questions");

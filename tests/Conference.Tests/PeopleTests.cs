@@ -97,6 +97,28 @@ namespace Conference.Tests
         }
 
         [Fact]
+        public async Task FirstMessageWhoseSendFailedIsSentAgain()
+        {
+            var text = "not sent yet " + id;
+            Ui.EnsureSignedIn();
+            // What a failed first message to Marek leaves: stored, with no server ID.
+            var message = new Message { Text = text, UserID = Settings.UserID, DateUnix = DateTime.UtcNow.FromDateTimeToUnixTime(), HasSendFailed = true };
+            await new MessageRepository().InsertAsync(message);
+            await new RecipientRepository().InsertAsync(new Recipient { LocalMessageID = message.ID, UserID = 2 });
+            Ui.Open("Messages");
+            Ui.Step("tap \"" + text + "\"");
+            Ui.WaitFor("#TextView_Message \"" + text + "\"");
+            Assert.Contains("Send it again?", Ui.Step("tap \"" + text + "\""));
+            Ui.Step("tap alert_dialog_btn_ok");
+
+            var clock = Stopwatch.StartNew();
+            while (!(await ServerMessagesAsync()).Any(x => x.Text == text) && clock.Elapsed.TotalSeconds < 10)
+                await Task.Delay(200);
+            Assert.Contains(await ServerMessagesAsync(), x => x.Text == text && x.Recipients.Single().UserID == 2);
+            Assert.DoesNotContain("[crash]", Ui.WaitFor(text));
+        }
+
+        [Fact]
         public async Task ReceivedMessageMarksTheConversationSeen()
         {
             const string text = "Hi Anna, shall we meet at the coffee break?";

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Reflection;
 using System.Text;
 using Android.Host;
 using Conference.Shared.Repositories;
@@ -48,6 +49,22 @@ namespace Conference.Tests
             var screen = Device.Screen();
             seen.Append(screen);
             return screen;
+        }
+
+        /// <summary>
+        /// The user leaves the app and comes back to it: the top activity pauses, stops and starts
+        /// again, with its views kept (the stand-in does this only inside, so it is reached here).
+        /// </summary>
+        public static string LeaveAndReturn()
+        {
+            const BindingFlags inside = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+            Device.Run(() =>
+            {
+                var top = typeof(Device).GetProperty("Top", inside).GetValue(null);
+                foreach (var step in new[] { "Pause", "Leave", "Return" })
+                    typeof(Android.App.Activity).GetMethod(step, inside).Invoke(top, null);
+            });
+            return Screen();
         }
 
         /// <summary>
