@@ -221,6 +221,6 @@ namespace Conference.Shared.Model
         public string Duration { get { return string.Format("{0} - {1}", this.StartDateEventLocal.ToShortDateString(), this.EndDateEventLocal.ToShortDateString()); } }
 
         [Ignore, JsonIgnore]
-        public int DayCount => (this.EndDateEventLocal - this.StartDateEventLocal).Days + 1;
+        public int DayCount => (this.EndDateEventLocal.Date - this.StartDateEventLocal.Date).Days + 1;
     }
 }

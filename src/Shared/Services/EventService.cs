@@ -83,7 +83,7 @@ namespace Conference.Shared.Services
 
             // Builds one entry per calendar day from start to end, so that an index into this list
             // is the day index shown.
-            DateTime currentDate = eventLocal.StartDateEventLocal;
+            DateTime currentDate = eventLocal.StartDateEventLocal.Date;
             var dates = new List<DateTime>();
             while (currentDate <= eventLocal.EndDateEventLocal)
             {
@@ -124,9 +124,9 @@ namespace Conference.Shared.Services
                 return 0;
             }
             
-            // Counts from 1. A presentation on the 11th at 10:00, for an event starting on the
-            // 10th at 09:00, gives 1.04 days, which truncates to 1, plus 1 = day 2.
-            return (int)(presentationDate - eventLocal.StartDateEventLocal).TotalDays + 1;
+            // Counts calendar days from 1. A presentation on the 11th at 08:00, for an event
+            // starting on the 10th at 09:00, is 1 day on, plus 1 = day 2.
+            return (presentationDate.Date - eventLocal.StartDateEventLocal.Date).Days + 1;
         }
         
         /// <summary>
@@ -275,7 +275,7 @@ namespace Conference.Shared.Services
                 // again.
                 return 0;
             }
-            dayCount = (eventLocal.EndDateEventLocal - eventLocal.StartDateEventLocal).Days + 1;
+            dayCount = (eventLocal.EndDateEventLocal.Date - eventLocal.StartDateEventLocal.Date).Days + 1;
             return dayCount;
         }
 
@@ -287,13 +287,14 @@ namespace Conference.Shared.Services
                 ev.LogoChangedUnix.HasValue &&
                 (!ev.LogoLastDownloadedUnix.HasValue || ev.LogoChangedUnix.Value > ev.LogoLastDownloadedUnix.Value))
             {
-                ev.LogoLocalPath = await FileService.DownloadPictureAsync(ImageBaseUrl + ev.LogoPath, GetLogoFilename(ev));
-                // The last-download time is not advanced when the download yields no path, so the
-                // next sync meets the condition again and retries.
-                if (ev.LogoLocalPath == null)
+                var localPath = await FileService.DownloadPictureAsync(ImageBaseUrl + ev.LogoPath, GetLogoFilename(ev));
+                // The local path and last-download time are kept when the download yields no path,
+                // so the next sync meets the condition again and retries.
+                if (localPath == null)
                 {
                     return;
                 }
+                ev.LogoLocalPath = localPath;
                 ev.LogoLastDownloadedUnix = ev.LogoChangedUnix.Value;
             }
             else if (string.IsNullOrWhiteSpace(ev.LogoPath))
@@ -311,11 +312,12 @@ namespace Conference.Shared.Services
             {
                 // The size parameters are appended with "&", so the stored path is expected to
                 // carry a query string already.
-                ev.SquareLogoLocalPath = await FileService.DownloadPictureAsync(ImageBaseUrl + ev.SquareLogoPath + "&w=200&h=200", GetSquareLogoFilename(ev));
-                if (ev.SquareLogoLocalPath == null)
+                var localPath = await FileService.DownloadPictureAsync(ImageBaseUrl + ev.SquareLogoPath + "&w=200&h=200", GetSquareLogoFilename(ev));
+                if (localPath == null)
                 {
                     return;
                 }
+                ev.SquareLogoLocalPath = localPath;
                 ev.SquareLogoLastDownloadedUnix = ev.SquareLogoChangedUnix.Value;
             }
             else if (string.IsNullOrWhiteSpace(ev.SquareLogoPath))
@@ -331,11 +333,12 @@ namespace Conference.Shared.Services
                 ev.MapChangedUnix.HasValue &&
                 (!ev.MapLastDownloadedUnix.HasValue || ev.MapChangedUnix.Value > ev.MapLastDownloadedUnix.Value))
             {
-                ev.MapLocalPath = await FileService.DownloadPictureAsync(ImageBaseUrl + ev.MapPath, GetMapFilename(ev));
-                if (ev.MapLocalPath == null)
+                var localPath = await FileService.DownloadPictureAsync(ImageBaseUrl + ev.MapPath, GetMapFilename(ev));
+                if (localPath == null)
                 {
                     return;
                 }
+                ev.MapLocalPath = localPath;
                 ev.MapLastDownloadedUnix = ev.MapChangedUnix.Value;                    
             }
             else if (string.IsNullOrWhiteSpace(ev.MapPath))
@@ -351,11 +354,12 @@ namespace Conference.Shared.Services
                 ev.HtmlMapChangedUnix.HasValue &&
                 (!ev.HtmlMapLastDownloadedUnix.HasValue || ev.HtmlMapChangedUnix.Value > ev.HtmlMapLastDownloadedUnix.Value))
             {
-                ev.HtmlMapLocalPath = await FileService.DownloadPictureAsync(ImageBaseUrl + ev.HtmlMapPath, GetHtmlMapFilename(ev));
-                if (ev.HtmlMapLocalPath == null)
+                var localPath = await FileService.DownloadPictureAsync(ImageBaseUrl + ev.HtmlMapPath, GetHtmlMapFilename(ev));
+                if (localPath == null)
                 {
                     return;
                 }
+                ev.HtmlMapLocalPath = localPath;
                 ev.HtmlMapLastDownloadedUnix = ev.HtmlMapChangedUnix.Value;
             }
             else if (string.IsNullOrWhiteSpace(ev.HtmlMapPath))
@@ -373,17 +377,18 @@ namespace Conference.Shared.Services
         private async Task DownloadLocationPictureAsync(Event ev)
         {
             // Fallback if no LocationPictureChangedUnix given
-            ev.LocationPictureChangedUnix = ev.LocationPictureChangedUnix ?? (long)DateTime.Now.Millisecond;
+            ev.LocationPictureChangedUnix = ev.LocationPictureChangedUnix ?? DateTime.Now.FromLocalTimeToUnixTime(true);
 
             if (!string.IsNullOrWhiteSpace(ev.LocationPicturePath) &&
                 ev.LocationPictureChangedUnix.HasValue &&
                 (!ev.LocationPictureLastDownloadedUnix.HasValue || ev.LocationPictureChangedUnix.Value > ev.LocationPictureLastDownloadedUnix.Value))            
             {
-                ev.LocationPictureLocalPath = await FileService.DownloadPictureAsync(ImageBaseUrl + ev.LocationPicturePath, GetLocationPictureFilename(ev));
-                if (ev.LocationPictureLocalPath == null)
+                var localPath = await FileService.DownloadPictureAsync(ImageBaseUrl + ev.LocationPicturePath, GetLocationPictureFilename(ev));
+                if (localPath == null)
                 {
                     return;
                 }
+                ev.LocationPictureLocalPath = localPath;
                 ev.LocationPictureLastDownloadedUnix = ev.LocationPictureChangedUnix.Value;
             } else if (string.IsNullOrWhiteSpace(ev.LocationPicturePath))
             {

@@ -351,9 +351,9 @@ namespace Conference.Shared.Services
 
         private async Task CleanupAsync()
         {            
-            // Deletes every entry stamped before now, which removes practically all stored logs,
-            // including ones whose upload just failed.
-            var oldItems = (await logRepo.GetItemsAsync()).Where(x => x.DateUnix < DateTime.Now.FromLocalTimeToUnixTime(true)).ToList();
+            // Deletes every entry stamped before now except those still waiting for upload, so
+            // logs whose upload failed are sent again next time.
+            var oldItems = (await logRepo.GetItemsAsync()).Where(x => !x.IsDirty && x.DateUnix < DateTime.Now.FromLocalTimeToUnixTime(true)).ToList();
             foreach (var item in oldItems)
             {
                 await logRepo.DeleteAsync(item.ID);

@@ -129,9 +129,9 @@ namespace Conference.Shared.Services
             var streams = await StreamRepo.GetItemsAsync();
             var sponsorSessions = await SponsorSessionRepo.GetItemsAsync();
             // Grouping is by the Session object itself, so items must carry the same Session
-            // instance (as the presentation loaders set it). A presentation without a session
-            // groups under a null key, and reading Title from that key then throws.
-            var groupedBySession = items.GroupBy(x => x.Session).ToList();
+            // instance (as the presentation loaders set it). A presentation without a session,
+            // such as a break, forms a block of its own under an empty session.
+            var groupedBySession = items.GroupBy(x => x.Session ?? new Session()).ToList();
             foreach (var group in groupedBySession)
             {
                 AgendaSessionViewModel session = null;
@@ -233,7 +233,7 @@ namespace Conference.Shared.Services
 
             var sponsors = await SponsorRepo.GetItemsAsync();
             var streams = await StreamRepo.GetItemsAsync();
-            var groupedBySession = items.GroupBy(x => x.Session).ToList();
+            var groupedBySession = items.GroupBy(x => x.Session ?? new Session()).ToList();
             var sponsorSessions = await SponsorSessionRepo.GetItemsAsync();
             foreach (var group in groupedBySession)
             {
@@ -350,7 +350,8 @@ namespace Conference.Shared.Services
                         else
                         {
                             // Any status other than Active removes the local record together with
-                            // its delegate links.
+                            // its delegate links, and the "New" loop below does not store it again.
+                            serverPresentations.Remove(serverSession);
                             await PresentationDelegateRepo.DeleteByPresentationIDAsync(item.PresentationID);
                             await PresentationRepo.DeleteAsync(item.ID);
                         }
@@ -361,8 +362,8 @@ namespace Conference.Shared.Services
                 foreach (var item in serverPresentations)
                 {
                     // Unknown presentations are saved unless marked Deleted, so a non-Active,
-                    // non-Deleted status is stored here even though the update loop above deletes
-                    // the same status.
+                    // non-Deleted status is stored here, while the update loop above deletes a
+                    // local copy with that status.
                     if (item.Status != RecordStatus.Deleted)
                     {
                         item.IsDirty = false;
@@ -402,8 +403,8 @@ namespace Conference.Shared.Services
             var ev = await EventRepo.GetEventAsync(false);
 
             List<Presentation> list;
-            // .Date drops the time of day, so now.Hour and now.Minute below are always 0.
-            var now = TimeZoneHelper.ConvertToTimeZone(DateTimeExtensions.FromLocalTimeToUnixTime(DateTime.Now, true), ev.TimeZoneIANA).Date;
+            // The current time in the event's time zone.
+            var now = TimeZoneHelper.ConvertToTimeZone(DateTimeExtensions.FromLocalTimeToUnixTime(DateTime.Now, true), ev.TimeZoneIANA);
             // Day index from the event's first day, counted from 0. Example: start 3 June, today 4
             // June gives 1.
             var eventDay = (int)(now.Date - ev.StartDateEventLocal.Date).TotalDays;
@@ -411,9 +412,9 @@ namespace Conference.Shared.Services
 
             if (orderedFromNow)
             {
-                // Keeps items whose end hour and end minute are each at least those of now,
-                // compared separately. The rest follow them, each part sorted by start time.
-                var ordered = list.Where(x => x.EndDateEventLocal.Hour >= now.Hour && x.EndDateEventLocal.Minute > now.Minute).OrderBy(x => x.StartDateUnix).ToList();
+                // Keeps items whose end time of day is later than now's. The rest follow them,
+                // each part sorted by start time.
+                var ordered = list.Where(x => x.EndDateEventLocal.TimeOfDay > now.TimeOfDay).OrderBy(x => x.StartDateUnix).ToList();
 
                 var other = list.Except(ordered).OrderBy(x => x.StartDateUnix).ToList();
                 ordered.AddRange(other);

@@ -216,9 +216,9 @@ namespace Conference.Shared.Services
 		public async Task<bool> IsOverlappingAsync(DateTime dateFrom, DateTime dateTo, int scheduleID = 0)
 		{
 			var ev = await EventRepo.GetEventAsync();
-			// Whole days since the event's local start, e.g. start 09:00 day one, dateFrom 08:00
-			// day three gives 1 day, because the span is 47 hours.
-			var selectedDay = (dateFrom - ev.StartDateEventLocal).Days;
+			// Calendar days since the event's local start day, e.g. start 09:00 day one, dateFrom
+			// 08:00 day three gives 2.
+			var selectedDay = (dateFrom.Date - ev.StartDateEventLocal.Date).Days;
 
 			var schedule = await GetScheduleAsync(selectedDay);
 			// Two entries overlap when each starts before the other ends; touching ends (one ends
@@ -447,8 +447,11 @@ namespace Conference.Shared.Services
 				return viewModel;
 			}
 
+			// The latest end so far: an entry inside a longer one leaves that one's time busy.
+			var busyTo = DateTime.MinValue;
 			for (var i = 0; i < schedule.Count; i++)
 			{
+				busyTo = schedule[i].DateTo > busyTo ? schedule[i].DateTo : busyTo;
 				if (i == 0)
 				{
 					// Gaps of zero or negative length are not listed, so overlapping or back to
@@ -466,24 +469,24 @@ namespace Conference.Shared.Services
 
 				if (i == schedule.Count - 1)
 				{
-					var lastItemMinutes = (lastPresentation.EndDateEventLocal - schedule[i].DateTo).TotalMinutes;
+					var lastItemMinutes = (lastPresentation.EndDateEventLocal - busyTo).TotalMinutes;
 					if (lastItemMinutes > 0)
 					{
 						viewModel.Add(new FreeTimeViewModel()
 						{
-							DateFrom = schedule[i].DateTo,
+							DateFrom = busyTo,
 							DateTo = lastPresentation.EndDateEventLocal
 						});
 					}
 				}
 				else
 				{
-					var nextItemsMinutes = (schedule[i + 1].DateFrom - schedule[i].DateTo).TotalMinutes;
+					var nextItemsMinutes = (schedule[i + 1].DateFrom - busyTo).TotalMinutes;
 					if (nextItemsMinutes > 0)
 					{
 						viewModel.Add(new FreeTimeViewModel()
 						{
-							DateFrom = schedule[i].DateTo,
+							DateFrom = busyTo,
 							DateTo = schedule[i + 1].DateFrom
 						});
 					}
