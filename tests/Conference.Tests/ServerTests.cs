@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Conference.Shared;
@@ -15,6 +16,16 @@ namespace Conference.Tests
     public class ServerTests : DatabaseTest
     {
         readonly Online online = new Online();
+
+        /// <summary>Connected except at the numbered connectivity checks that Up refuses; Sending runs as each request goes out.</summary>
+        class Patchy : IConnectivity
+        {
+            int checks;
+            public Func<int, bool> Up = n => true;
+            public Action Sending = () => { };
+            public bool IsConnected => Up(++checks);
+            public bool IsDoingNetworkActivity { get => false; set { if (value) Sending(); } }
+        }
 
         public override async Task InitializeAsync()
         {
@@ -75,6 +86,42 @@ namespace Conference.Tests
             Assert.True(await schedule.SyncScheduleWithServerAsync());
             Assert.Contains(await notes.NoteRepo.GetNotesAsync(), x => x.Title == "ask about pricing" && x.DelegateID == 11);
             Assert.Contains(await schedule.ScheduleRepo.GetItemsAsync(), x => x.PresentationID == 3 && x.ScheduleID != 0);
+        }
+
+        [Fact]
+        public async Task NoteEditWhoseSendingFailsStaysForTheNextSync()
+        {
+            var note = new Note { Title = "first" };
+            await new NoteService(online).SaveAsync(note);
+            note.Title = "edited";
+            await new NoteService(online).SaveAsync(note, false);
+
+            // The connection drops just for the note's post; the server's list still has the note.
+            Assert.True(await new NoteService(new Patchy { Up = n => n != 2 }).SyncNotesWithServerAsync());
+            Assert.True((await new NoteRepository().GetItemsAsync()).Single(x => x.ID == note.ID).IsDirty);
+        }
+
+        [Fact]
+        public async Task VisitLoggedWhileTheVisitsAreSentWaitsForTheNextSync()
+        {
+            await new UserRepository().InsertAsync(new User { UserID = 1 });
+            var visits = new LogModuleService(online);
+            await visits.InsertAsync(ModuleType.Note);
+
+            var network = new Patchy { Sending = () => Task.Run(() => visits.InsertAsync(ModuleType.Sponsor)).Wait() };
+            Assert.True(await new LogModuleService(network).SyncWithServerAsync());
+            Assert.Equal(ModuleType.Sponsor, Assert.Single(await visits.LogModuleRepo.GetItemsAsync()).Module);
+        }
+
+        [Fact]
+        public async Task FailedPictureDownloadGivesNoPathAndKeepsThePictureHad()
+        {
+            Assert.Null(await new FileService(online).DownloadPictureAsync(ApiClient.ApiUrl + "/api/file?name=missing.png", "missing.png"));
+
+            // The server's logo is newer, but the connection drops once the event is read.
+            await new EventRepository().InsertAsync(new Event { EventID = 1, TimeZoneIANA = "Europe/Prague", LogoLocalPath = "old.png", LogoLastDownloadedUnix = 1 });
+            await new EventService(new Patchy { Up = n => n <= 2 }).SyncEventWithServerAsync();
+            Assert.Equal("old.png", (await new EventRepository().GetEventAsync()).LogoLocalPath);
         }
 
         [Fact]

@@ -311,9 +311,9 @@ namespace Conference.Shared.Services
 
                     if (serverItem.Status == RecordStatus.Deleted)
                     {
-                        if (!string.IsNullOrWhiteSpace(item.Picture))
+                        if (!string.IsNullOrWhiteSpace(item.PictureLocalPath))
                         {
-                            this.FileService.DeleteFile(item.Picture);
+                            this.FileService.DeleteFile(item.PictureLocalPath);
                         }
                         await this.DelegateRepo.DeleteAsync(item.ID);
                         continue;
@@ -506,9 +506,9 @@ namespace Conference.Shared.Services
 
                     if (serverItem.Status == RecordStatus.Deleted)
                     {
-                        if (!string.IsNullOrWhiteSpace(item.Picture))
+                        if (!string.IsNullOrWhiteSpace(item.PictureLocalPath))
                         {
-                            this.FileService.DeleteFile(item.Picture);
+                            this.FileService.DeleteFile(item.PictureLocalPath);
                         }
                         await this.DelegateRepo.DeleteAsync(item.ID);
                         continue;
@@ -794,7 +794,7 @@ namespace Conference.Shared.Services
                     del.IsLead = false;
                     await DelegateRepo.SaveAsync(del);
 
-                    var url = $"{URL_LEAD}/{userId}";
+                    var url = $"{URL_LEAD}{userId}";
                     await client.DeleteAsync(url);
 
                 }

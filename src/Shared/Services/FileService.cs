@@ -155,8 +155,9 @@ namespace Conference.Shared.Services
                 // in memory.
                 using (var response = await client.GetAsync(url, HttpCompletionOption.ResponseHeadersRead))
                 {
-                    // The status code is not checked, so an error response body is written to the
-                    // file as well; File.Create overwrites any existing file.
+                    // An error status throws before the file is touched, so no error body is saved
+                    // as the picture; File.Create overwrites any existing file.
+                    response.EnsureSuccessStatusCode();
                     using (var fileStream = File.Create(filePath))
                     using (var httpStream = await response.Content.ReadAsStreamAsync())
                     {

@@ -33,7 +33,7 @@ namespace Conference.Shared.Services
 
 		/// <summary>
 		/// Returns false when offline, when another upload is running, or on any failure. Returns
-		/// true when nothing is dirty or the upload and clear both finished.
+		/// true when nothing is dirty or the upload and the removal of the sent records both finished.
 		/// </summary>
 		public async Task<bool> SyncWithServerAsync()
 		{
@@ -66,8 +66,9 @@ namespace Conference.Shared.Services
 					await client.PostAsync(URL_LOGMODULE, data, true, true);
 				}
 
-				// Now we need to delete all the locally data
-				await LogModuleRepo.ClearTableAsync();
+				// Now we need to delete the sent records; ones added meanwhile wait for the next sync
+				foreach (var item in data)
+					await LogModuleRepo.DeleteAsync(item.ID);
 				return true;
 			}
 			catch (Exception ex)

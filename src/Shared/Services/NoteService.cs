@@ -194,10 +194,10 @@ namespace Conference.Shared.Services
 
 					if (serverNote != null)
 					{
-						// If server note is active, keep local version and remove from serverNote list
+						// If server note is active, keep local version and remove from serverNote list;
+						// a note whose post failed above stays dirty for the next sync
 						if (serverNote.Status == RecordStatus.Active)
 						{
-							item.IsDirty = false;
 							// Removing matched notes leaves only server notes with no local copy,
 							// which the loop below saves.
 							serverNotes.Remove(serverNote);

@@ -325,7 +325,8 @@ namespace Conference.Shared.Services
 			            }
 			            else
 			            {
-				            //deleted
+				            //deleted; taken off the list so the loop below does not store it again
+				            serverSponsors.Remove(found);
 				            await SponsorSessionRepo.DeleteBySponsorIdAsync(item.SponsorID);
 				            await SponsorSponsorCategoryRepo.DeleteBySponsorIdAsync(item.SponsorID);
 				            await SponsorDocumentRepo.DeleteBySponsorIdAsync(item.SponsorID);

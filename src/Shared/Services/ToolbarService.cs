@@ -38,12 +38,13 @@ namespace Conference.Shared.Services
 
             // Each setting is handled on its own parallel task, so the order of the returned items
             // is not guaranteed to match the order in SettingsList, and every task adds to the
-            // same shared list.
+            // same shared list, one task at a time under its lock.
             await settings.SettingsList.ParallelForEachAsync(async s =>
             {
                 int categoryId;
                 int menuID;
 
+                lock (viewModels)
                 switch (s.name)
                 {
                     case ToolbarItemNames.Agenda:
