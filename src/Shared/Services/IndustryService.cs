@@ -14,7 +14,7 @@ namespace Conference.Shared.Services
     {
         public const string TAG = "coIndustryService";
 
-        public const string URL_SESSION = "https://api.events-backend.example//api/conference/industry";
+        public const string URL_INDUSTRY = "https://api.events-backend.example//api/conference/industry";
 
         private IConnectivity connectivityManager;
 
@@ -41,7 +41,7 @@ namespace Conference.Shared.Services
             try
             {
                 List<Industry> serverIndustries;
-                var url = URL_SESSION;
+                var url = URL_INDUSTRY;
                 if (lastSync.HasValue)
                 {
                     url += string.Format("?lastChange={0}", lastSync.Value);
@@ -52,27 +52,27 @@ namespace Conference.Shared.Services
                 }
 
                 var deviceEntities = await IndustryRepo.GetItemsAsync();
-                foreach (var x in deviceEntities)
+                foreach (var deviceEntity in deviceEntities)
                 {
-                    var serverEntity = serverIndustries.Where(x2 => x2.IndustryID == x.IndustryID).FirstOrDefault();
+                    var serverEntity = serverIndustries.Where(x => x.IndustryID == deviceEntity.IndustryID).FirstOrDefault();
                     if (serverEntity != null)
                     {
-                        x.Title = serverEntity.Title;
+                        deviceEntity.Title = serverEntity.Title;
                         serverIndustries.Remove(serverEntity);
-                        await IndustryRepo.SaveAsync(x);
+                        await IndustryRepo.SaveAsync(deviceEntity);
                     }
                     else
                     {
                         if (!lastSync.HasValue)
                         {
-                            await IndustryRepo.DeleteAsync(x.ID);
+                            await IndustryRepo.DeleteAsync(deviceEntity.ID);
                         }
                     }
                 }
                 //Store industries that do not exist on the device
-                foreach (var x in serverIndustries)
+                foreach (var industry in serverIndustries)
                 {
-                    await IndustryRepo.SaveAsync(x);
+                    await IndustryRepo.SaveAsync(industry);
                 }
                 return true;
             }

@@ -14,7 +14,7 @@ namespace Conference.Shared.Services
     {
         public const string TAG = "coTagService";
 
-        public const string URL_SESSION = "https://api.events-backend.example//api/conference/tag";
+        public const string URL_TAG = "https://api.events-backend.example//api/conference/tag";
 
         private IConnectivity connectivityManager;
 
@@ -40,7 +40,7 @@ namespace Conference.Shared.Services
             try
             {
                 List<Tag> serverTags;
-                var url = URL_SESSION;
+                var url = URL_TAG;
                 if (lastSync.HasValue)
                 {
                     url += string.Format("?lastChange={0}", lastSync.Value);
@@ -50,27 +50,27 @@ namespace Conference.Shared.Services
                     serverTags = await client.GetAsync<List<Tag>>(url, true, false);
                 }
                 var deviceEntities = await TagRepo.GetItemsAsync();
-                foreach (var x in deviceEntities)
+                foreach (var deviceEntity in deviceEntities)
                 {
-                    var serverEntity = serverTags.Where(x2 => x2.TagID == x.TagID).FirstOrDefault();
+                    var serverEntity = serverTags.Where(x => x.TagID == deviceEntity.TagID).FirstOrDefault();
                     if (serverEntity != null)
                     {
-                        x.Title = serverEntity.Title;
+                        deviceEntity.Title = serverEntity.Title;
                         serverTags.Remove(serverEntity);
-                        await TagRepo.SaveAsync(x);
+                        await TagRepo.SaveAsync(deviceEntity);
                     }
                     else
                     {
                         if (!lastSync.HasValue)
                         {
-                            await TagRepo.DeleteAsync(x.ID);
+                            await TagRepo.DeleteAsync(deviceEntity.ID);
                         }
                     }
                 }
                 //Store tags that do not exist on the device
-                foreach (var x in serverTags)
+                foreach (var tag in serverTags)
                 {
-                    await TagRepo.SaveAsync(x);
+                    await TagRepo.SaveAsync(tag);
                 }
                 return true;
             }
