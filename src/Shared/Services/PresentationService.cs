@@ -77,14 +77,14 @@ namespace Conference.Shared.Services
         {
             // Each linked delegate is loaded with a separate query. A delegate both main and
             // linked appears twice.
-            var presentationDel = await PresentationDelegateRepo.GetByPresentationIdAsync(presentation.PresentationID);
+            var linkedDelegateIDs = await PresentationDelegateRepo.GetByPresentationIdAsync(presentation.PresentationID);
             var delegates = new List<Model.Delegate>();
             var del = await DelegateRepo.GetByDelegateIdAsync(presentation.DelegateID);
             if (del != null) delegates.Add(del);
-            foreach (var item in presentationDel)
+            foreach (var item in linkedDelegateIDs)
             {
-                var d =  await DelegateRepo.GetByDelegateIdAsync(item);
-                if (d != null) delegates.Add(d);
+                var linkedDelegate =  await DelegateRepo.GetByDelegateIdAsync(item);
+                if (linkedDelegate != null) delegates.Add(linkedDelegate);
             }
             return delegates;
         }
@@ -150,10 +150,10 @@ namespace Conference.Shared.Services
                             SessionColor = group.Key.Color,
                             StreamID = group.Key.StreamID
                         };
-                        var s = sponsorSessions.Where(x => x.SessionID == item.SessionID).FirstOrDefault();
-                        if (s != null)
+                        var sponsorSession = sponsorSessions.Where(x => x.SessionID == item.SessionID).FirstOrDefault();
+                        if (sponsorSession != null)
                         {
-                            session.SponsorTitle = sponsors.Where(x => x.SponsorID == s.SponsorID).Select(x => x.Title).FirstOrDefault();
+                            session.SponsorTitle = sponsors.Where(x => x.SponsorID == sponsorSession.SponsorID).Select(x => x.Title).FirstOrDefault();
                         }
                         session.Presentations.Add(item.PresentationID);
                     } // another session's presentation or a break lies between previous and this one
@@ -170,10 +170,10 @@ namespace Conference.Shared.Services
                             SessionColor = group.Key.Color,
                             StreamID = group.Key.StreamID
                         };
-                        var s = sponsorSessions.Where(x => x.SessionID == item.SessionID).FirstOrDefault();
-                        if (s != null)
+                        var sponsorSession = sponsorSessions.Where(x => x.SessionID == item.SessionID).FirstOrDefault();
+                        if (sponsorSession != null)
                         {
-                            session.SponsorTitle = sponsors.Where(x => x.SponsorID == s.SponsorID).Select(x => x.Title).FirstOrDefault();
+                            session.SponsorTitle = sponsors.Where(x => x.SponsorID == sponsorSession.SponsorID).Select(x => x.Title).FirstOrDefault();
                         }
                         session.Presentations.Add(item.PresentationID);
                     }
@@ -253,10 +253,10 @@ namespace Conference.Shared.Services
                     Presentations = ordered.Select(x => x.PresentationID).ToList()
                 };
                 // Only the first sponsor link for the session is used.
-                var hasSponsor = sponsorSessions.Where(x => x.SessionID == first.SessionID).FirstOrDefault();
-                if (hasSponsor != null)
+                var sponsorSession = sponsorSessions.Where(x => x.SessionID == first.SessionID).FirstOrDefault();
+                if (sponsorSession != null)
                 {
-                    session.SponsorTitle = sponsors.Where(x => x.SponsorID == hasSponsor.SponsorID).Select(x => x.Title).FirstOrDefault();
+                    session.SponsorTitle = sponsors.Where(x => x.SponsorID == sponsorSession.SponsorID).Select(x => x.Title).FirstOrDefault();
                 }
                 sessionList.Add(session);
             }
@@ -320,38 +320,38 @@ namespace Conference.Shared.Services
                 foreach (var item in presentations)
                 {
                     // Update
-                    var serverSession = serverPresentations.Where(x => x.PresentationID == item.PresentationID).FirstOrDefault();
-                    if (serverSession != null)
+                    var serverPresentation = serverPresentations.Where(x => x.PresentationID == item.PresentationID).FirstOrDefault();
+                    if (serverPresentation != null)
                     {
-                        if (serverSession.Status == RecordStatus.Active)
+                        if (serverPresentation.Status == RecordStatus.Active)
                         {
                             item.IsDirty = false;
-                            item.Title = serverSession.Title;
-                            item.Description = serverSession.Description;
-                            item.StartDateUnix = serverSession.StartDateUnix;
-                            item.EndDateUnix = serverSession.EndDateUnix;
-                            item.IsBreak = serverSession.IsBreak;
-                            item.IsMilestone = serverSession.IsMilestone;
-                            item.LocationTitle = serverSession.LocationTitle;
-                            item.DelegateID = serverSession.DelegateID;
-                            item.SessionID = serverSession.SessionID;
-                            item.EventDay = serverSession.EventDay;
-                            item.AttachedFileUrl = serverSession.AttachedFileUrl;
+                            item.Title = serverPresentation.Title;
+                            item.Description = serverPresentation.Description;
+                            item.StartDateUnix = serverPresentation.StartDateUnix;
+                            item.EndDateUnix = serverPresentation.EndDateUnix;
+                            item.IsBreak = serverPresentation.IsBreak;
+                            item.IsMilestone = serverPresentation.IsMilestone;
+                            item.LocationTitle = serverPresentation.LocationTitle;
+                            item.DelegateID = serverPresentation.DelegateID;
+                            item.SessionID = serverPresentation.SessionID;
+                            item.EventDay = serverPresentation.EventDay;
+                            item.AttachedFileUrl = serverPresentation.AttachedFileUrl;
                             item.TimeZoneIANA = ev.TimeZoneIANA;
-                            item.IsPanel = serverSession.IsPanel;
-                            item.IsNetworkOpportunity = serverSession.IsNetworkOpportunity;
-                            item.Capacity = serverSession.Capacity;
+                            item.IsPanel = serverPresentation.IsPanel;
+                            item.IsNetworkOpportunity = serverPresentation.IsNetworkOpportunity;
+                            item.Capacity = serverPresentation.Capacity;
                             // Removing the matched record leaves only presentations unknown
                             // locally in serverPresentations for the "New" loop below.
-                            serverPresentations.Remove(serverSession);
-                            await PresentationDelegateRepo.SyncAsync(item.PresentationID, serverSession.Delegates);
+                            serverPresentations.Remove(serverPresentation);
+                            await PresentationDelegateRepo.SyncAsync(item.PresentationID, serverPresentation.Delegates);
                             await PresentationRepo.SaveAsync(item);
                         }
                         else
                         {
                             // Any status other than Active removes the local record together with
                             // its delegate links, and the "New" loop below does not store it again.
-                            serverPresentations.Remove(serverSession);
+                            serverPresentations.Remove(serverPresentation);
                             await PresentationDelegateRepo.DeleteByPresentationIDAsync(item.PresentationID);
                             await PresentationRepo.DeleteAsync(item.ID);
                         }
@@ -449,14 +449,14 @@ namespace Conference.Shared.Services
 
         public async Task<Presentation> GetFromServer(int presentationID)
         {
-            Presentation serverPagePresentation = null;
+            Presentation serverPresentation = null;
             using (var client = new ApiClient(connectivityManager))
             {
-                serverPagePresentation = await client.GetAsync<Presentation>("https://api.agenda.example//api/conference/presentation/" + presentationID, true, false);
+                serverPresentation = await client.GetAsync<Presentation>("https://api.agenda.example//api/conference/presentation/" + presentationID, true, false);
             }
             // A missing reply is reported as an exception instead of a null result.
-            if (serverPagePresentation == null) throw new Exception("Event was not found");
-            return serverPagePresentation;
+            if (serverPresentation == null) throw new Exception("Event was not found");
+            return serverPresentation;
         }
     }
 }
