@@ -19,9 +19,9 @@ namespace Conference.Shared.Services
 		{
 		}
 
-		public DelegateIndustryService(IndustryRepository tagRepo, DelegateRepository delegateRepo, DelegateIndustryRepository delegateIndustryRepo)
+		public DelegateIndustryService(IndustryRepository industryRepo, DelegateRepository delegateRepo, DelegateIndustryRepository delegateIndustryRepo)
 		{
-			IndustryRepo = tagRepo;
+			IndustryRepo = industryRepo;
 			DelegateIndustryRepo = delegateIndustryRepo;
 			DelegateRepo = delegateRepo;
 		}

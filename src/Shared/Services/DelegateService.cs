@@ -150,10 +150,10 @@ namespace Conference.Shared.Services
                 var myDelegateTags = delegateTags.Where(x => x.DelegateID == item.DelegateID).ToList();
                 foreach (var myTag in myDelegateTags)
                 {
-                    var dp = tags.Where(x => x.TagID == myTag.TagID);
-                    if (dp.Count() > 0)
+                    var matchingTags = tags.Where(x => x.TagID == myTag.TagID);
+                    if (matchingTags.Count() > 0)
                     {
-                        var tag = dp.FirstOrDefault();
+                        var tag = matchingTags.FirstOrDefault();
                         viewModel.Tags.Add(new DelegateTagViewModel()
                         {
                             Name = tag.Title,
@@ -658,12 +658,12 @@ namespace Conference.Shared.Services
 
             if (del.IndustriesIam != null)
             {
-                foreach (var myItem in del.IndustriesIam)
+                foreach (var industryId in del.IndustriesIam)
                 {
                     var delegateIndustry = new DelegateIndustry()
                     {
                         DelegateID = del.DelegateID,
-                        IndustryID = myItem,
+                        IndustryID = industryId,
                         Type = DelegateIndustryType.Iam
                     };
                     await DelegateIndustryRepo.SaveAsync(delegateIndustry);
@@ -764,8 +764,8 @@ namespace Conference.Shared.Services
                     if (result != null)
                     {
                         var lastUpdated = result.LastUpdatedUnix.FromUnixToDateTime();
-                        var timeSpan = (DateTime.UtcNow - lastUpdated).TotalMinutes;
-                        if (timeSpan < 120)
+                        var minutesOld = (DateTime.UtcNow - lastUpdated).TotalMinutes;
+                        if (minutesOld < 120)
                         {
                             return result;
                         }

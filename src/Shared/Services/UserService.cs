@@ -17,7 +17,7 @@ namespace Conference.Shared.Services
 		public const string URL_TIME = "https://api.conference-app.example//api/conference/profile/time";
         public const string URL_DEVICE = "https://api.conference-app.example//api/conference/profile/device";
         public const string URL_PHOTO = "https://api.conference-app.example//api/conference/profile/photo";
-        public const string URL_LOGGED = "https://api.conference-app.example//api/conference/profile/login";
+        public const string URL_LOGIN = "https://api.conference-app.example//api/conference/profile/login";
         public const string URL_LOGOUT = "https://api.conference-app.example//api/conference/profile/logout";
 		public const string URL_POSITION = "https://api.conference-app.example//api/conference/profile/position";
         public const string URL_EXPORT = "https://api.conference-app.example//api/conference/profile/export";
@@ -80,13 +80,13 @@ namespace Conference.Shared.Services
                 if (user.DeviceID == device.DeviceID)
                     return;
 
-                var oldDevice = user.DeviceID;
+                var oldDeviceID = user.DeviceID;
                 // The new device is registered before the old one is removed, so the user is never
                 // left without a registered device between the two calls.
                 await SaveDeviceAsync(device);
-                if (!string.IsNullOrWhiteSpace(oldDevice))
+                if (!string.IsNullOrWhiteSpace(oldDeviceID))
                 {
-                    await DeleteDeviceAsync(oldDevice);
+                    await DeleteDeviceAsync(oldDeviceID);
                 }
             }
         }
@@ -193,9 +193,9 @@ namespace Conference.Shared.Services
 
                 return localUser;
             }
-            catch (Exception s)
+            catch (Exception ex)
             {
-                LogService.Error(this, s);
+                LogService.Error(this, ex);
                 return localUser;
             }
             finally
@@ -304,12 +304,12 @@ namespace Conference.Shared.Services
 
             foreach (var tagId in selectedTagIDs)
             {
-                var dTag = new DelegateTag()
+                var delegateTag = new DelegateTag()
                 {
                     TagID = tagId,
                     DelegateID = del.DelegateID
                 };
-                await DelegateTagRepo.SaveAsync(dTag);
+                await DelegateTagRepo.SaveAsync(delegateTag);
             }
         }
 
@@ -335,13 +335,13 @@ namespace Conference.Shared.Services
 
             foreach (var industryId in selectedIndustries)
             {
-                var dTag = new DelegateIndustry()
+                var delegateIndustry = new DelegateIndustry()
                 {
                     IndustryID = industryId,
                     DelegateID = del.DelegateID,
                     Type = DelegateIndustryType.Iam
                 };
-                await DelegateIndustryRepo.SaveAsync(dTag);
+                await DelegateIndustryRepo.SaveAsync(delegateIndustry);
             }
         }
 
@@ -367,13 +367,13 @@ namespace Conference.Shared.Services
 
             foreach (var industryId in selectedIndustries)
             {
-                var dTag = new DelegateIndustry()
+                var delegateIndustry = new DelegateIndustry()
                 {
                     IndustryID = industryId,
                     DelegateID = del.DelegateID,
                     Type = DelegateIndustryType.IamInterestedIn
                 };
-                await DelegateIndustryRepo.SaveAsync(dTag);
+                await DelegateIndustryRepo.SaveAsync(delegateIndustry);
             }
         }
 
@@ -408,7 +408,7 @@ namespace Conference.Shared.Services
 		{
 			using (var client = new ApiClient(connectivityManager))
 			{
-				await client.PutAsync<LoginViewModel>(URL_LOGGED, vm);
+				await client.PutAsync<LoginViewModel>(URL_LOGIN, vm);
 			}
 		}
 
