@@ -121,8 +121,8 @@ namespace Conference.Shared.Services
         public async Task<bool> IsAuthAsync()
         {
             // Any stored row counts as signed in; token expiry is not checked.
-            var user = await AuthRepo.GetItemsAsync();
-            if (user.Count() > 0)
+            var authItems = await AuthRepo.GetItemsAsync();
+            if (authItems.Count() > 0)
                 return true;
             else
                 return false;
@@ -130,21 +130,21 @@ namespace Conference.Shared.Services
 
         public async Task<Auth> GetAuthDataAsync()
         {
-            var user = await AuthRepo.GetItemsAsync();
+            var authItems = await AuthRepo.GetItemsAsync();
             // Null when no one is signed in. LoginAsync stores at most one row after clearing the
             // table.
-            return user.FirstOrDefault();
+            return authItems.FirstOrDefault();
         }
 
         public async Task<Auth> RefreshAccessTokenAsync()
         {
-            var user = await GetAuthDataAsync();
-            if (user == null) return null;
+            var authData = await GetAuthDataAsync();
+            if (authData == null) return null;
 
             var client = new OAuth2Client(new Uri($"https://{VersionTracking.ServerUrl}/token"), "YOUR_CLIENT_ID", clientAuthenticationStyle: OAuth2Client.ClientAuthenticationStyle.PostValues);
 
             connectivityManager.IsDoingNetworkActivity = true;
-            var response = await client.RequestRefreshTokenAsync(user.RefreshToken);
+            var response = await client.RequestRefreshTokenAsync(authData.RefreshToken);
             connectivityManager.IsDoingNetworkActivity = false;
 
             // HTTP errors keep the stored tokens, so a failed refresh does not sign the user out.
@@ -153,9 +153,9 @@ namespace Conference.Shared.Services
             if (!string.IsNullOrEmpty(response.AccessToken))
             {
                 // Only the access token is replaced; the stored refresh token stays as it was.
-                user.AccessToken = response.AccessToken;
-                await AuthRepo.SaveAsync(user);
-                return user;
+                authData.AccessToken = response.AccessToken;
+                await AuthRepo.SaveAsync(authData);
+                return authData;
             }
             else
             {

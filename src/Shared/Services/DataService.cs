@@ -28,16 +28,16 @@ namespace Conference.Shared.Services
 
         public async Task<long?> GetLastSyncAsync()
         {
-            UserService user = new UserService(connectivity);
-            User entity = await user.UserRepo.GetUserAsync();
+            UserService userService = new UserService(connectivity);
+            User user = await userService.UserRepo.GetUserAsync();
 
             // No stored user means no sync has been recorded yet.
-            if (entity == null)
+            if (user == null)
             {
                 return null;
             }
 
-            return entity.LastSynced;
+            return user.LastSynced;
         }
         // ---------------------------------------------------------------------
 
@@ -49,10 +49,10 @@ namespace Conference.Shared.Services
                 // lastSync is Unix time; the true flag is passed to the conversion as given.
                 DateTime lastSyncTime = DateTimeExtensions.FromUnixToDateTime((long)lastSync, true);
 
-                double total = (DateTime.UtcNow - lastSyncTime).TotalSeconds;
+                double secondsSinceSync = (DateTime.UtcNow - lastSyncTime).TotalSeconds;
                 // Throttle: a sync within 300 seconds (5 minutes) of the last one is skipped; e.g.
                 // last sync 200 s ago returns false.
-                if (total < 300)
+                if (secondsSinceSync < 300)
                 {
                     return false;
                 }
@@ -197,8 +197,8 @@ namespace Conference.Shared.Services
             bool delegateSyncWasSuccessful = await delegateService.SyncDelegatesWithServerAsync(logger, lastSync, skipFiles);
             syncWasSuccessful &= delegateSyncWasSuccessful;
 
-            LogModuleService lsSvc = new LogModuleService(connectivity);
-            bool logModuleStatus = await lsSvc.SyncWithServerAsync();
+            LogModuleService logModuleService = new LogModuleService(connectivity);
+            bool logModuleStatus = await logModuleService.SyncWithServerAsync();
             syncWasSuccessful &= logModuleStatus;
 
             // ----------------------------------------------

@@ -92,8 +92,8 @@ namespace Conference.Shared.Services
             }
             // Today is taken in the event's own time zone, so the chosen day follows the venue's
             // date rather than the device's date.
-            var todayLocal = DateTimeExtensions.FromLocalTimeToUnixTime(DateTime.Now, true);
-            var todayEvent = TimeZoneHelper.ConvertToTimeZone(todayLocal, eventLocal.TimeZoneIANA);
+            var nowUnix = DateTimeExtensions.FromLocalTimeToUnixTime(DateTime.Now, true);
+            var todayEvent = TimeZoneHelper.ConvertToTimeZone(nowUnix, eventLocal.TimeZoneIANA);
             var today = todayEvent.Date;
             if (eventLocal.StartDateEventLocal.Date >= today)
             {

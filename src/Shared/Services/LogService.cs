@@ -339,10 +339,10 @@ namespace Conference.Shared.Services
                 }
 
                 // make them not-dirty
-                foreach (var schedule in sendData)
+                foreach (var log in sendData)
                 {
-                    schedule.IsDirty = false;
-                    await logRepo.UpdateAsync(schedule);
+                    log.IsDirty = false;
+                    await logRepo.UpdateAsync(log);
                 }
             }
             return true;
