@@ -65,8 +65,7 @@ namespace Conference.Shared.Services
         {
             using (var client = new ApiClient(connectivityManager))
             {
-                var nextEvent = await client.GetAsync<EventNextViewModel>(NextEventUrl);
-                return nextEvent;
+                return await client.GetAsync<EventNextViewModel>(NextEventUrl);
             }
         }
 

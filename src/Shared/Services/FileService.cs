@@ -194,8 +194,7 @@ namespace Conference.Shared.Services
             // Keeps only the file name and rebases it onto the current picture folder, e.g.
             // "/old/root/Photos/a.jpg" becomes PictureFolder + "/a.jpg".
             string filename = Path.GetFileName(path);
-            string newPath = Path.Combine(PictureFolder, filename);
-            return newPath;
+            return Path.Combine(PictureFolder, filename);
         }
     }
 }

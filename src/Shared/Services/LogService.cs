@@ -266,8 +266,7 @@ namespace Conference.Shared.Services
         {
             if (connectivityManager == null)
             {
-                string msg = "connectivityManager is null";
-                WriteToConsole(TAG, msg);                
+                WriteToConsole(TAG, "connectivityManager is null");
                 return;
             }
             if (!connectivityManager.IsConnected)
