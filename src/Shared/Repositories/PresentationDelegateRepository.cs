@@ -32,10 +32,10 @@ namespace Conference.Shared.Repositories
         /// </summary>
         public async Task DeleteByPresentationIDAsync(int presentationID)
         {
-            List<PresentationDelegate> presentations = await GetDelegatesByPresentationIdAsync(presentationID);
-            foreach (PresentationDelegate presentation in presentations)
+            List<PresentationDelegate> presentationDelegates = await GetDelegatesByPresentationIdAsync(presentationID);
+            foreach (PresentationDelegate presentationDelegate in presentationDelegates)
             {
-                await DeleteAsync(presentation.ID);
+                await DeleteAsync(presentationDelegate.ID);
             }
         }
 
