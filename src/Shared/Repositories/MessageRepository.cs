@@ -39,8 +39,7 @@ namespace Conference.Shared.Repositories
         /// </summary>
         public async Task<List<Message>> GetConversationAsync(int originalMessageID)
         {
-            var result = await QueryAsync("SELECT * FROM Message WHERE OriginalMessageID = ? ORDER BY DateUnix", originalMessageID);
-            return result;
+            return await QueryAsync("SELECT * FROM Message WHERE OriginalMessageID = ? ORDER BY DateUnix", originalMessageID);
         }
 
         public async Task<Message> GetByMessageIdAsync(int messageID)
@@ -65,8 +64,7 @@ namespace Conference.Shared.Repositories
 
         public async Task<List<Message>> GetByOriginalMessageIdAsync(int originalMessageID)
         {
-            var result = await QueryAsync("SELECT * FROM Message WHERE OriginalMessageID = ?", originalMessageID);
-            return result;
+            return await QueryAsync("SELECT * FROM Message WHERE OriginalMessageID = ?", originalMessageID);
         }
     }
 }

@@ -47,8 +47,7 @@ namespace Conference.Shared.Repositories
 		/// </summary>
 		public async Task<List<Note>> GetNotesAsync ()
 		{
-			var items = (await GetItemsAsync ()).Where (x => !x.IsDeleted).OrderByDescending (x => x.DateUnix).ToList ();
-			return items;
+			return (await GetItemsAsync ()).Where (x => !x.IsDeleted).OrderByDescending (x => x.DateUnix).ToList ();
 		}
 	}
 }

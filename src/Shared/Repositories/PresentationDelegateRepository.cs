@@ -23,8 +23,7 @@ namespace Conference.Shared.Repositories
 
         public async Task<List<PresentationDelegate>> GetDelegatesByPresentationIdAsync(int presentationID)
         {
-            var result = await QueryAsync("SELECT * FROM PresentationDelegate WHERE PresentationID = ?", presentationID);
-            return result;
+            return await QueryAsync("SELECT * FROM PresentationDelegate WHERE PresentationID = ?", presentationID);
         }
 
         /// <summary>

@@ -19,8 +19,7 @@ namespace Conference.Shared.Repositories
 
         public async Task<List<SponsorDocument>> GetDocumentsBySponsorIdAsync(int sponsorID)
         {
-            var result = await QueryAsync("SELECT * FROM SponsorDocument WHERE SponsorID = ?", sponsorID);
-            return result;
+            return await QueryAsync("SELECT * FROM SponsorDocument WHERE SponsorID = ?", sponsorID);
         }
 
         /// <summary>
