@@ -265,7 +265,7 @@ namespace Conference.Adapters
 
                 // Own messages that are unsent or failed get background alpha 80 of 255 so they
                 // look faded.
-                if (message.WasSend && !message.HasSendFailed)
+                if (message.WasSent && !message.HasSendFailed)
                 {
                     viewHolder.Message.Background.Mutate().SetAlpha(255);
                 }

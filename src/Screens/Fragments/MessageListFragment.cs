@@ -134,7 +134,7 @@ namespace Conference.Screens.Fragments
 
                 localMessageID = messageSended.LocalMessageID;
                 message.ID = localMessageID;
-                message.WasSend = true;
+                message.WasSent = true;
                 message.HasSendFailed = false;
                 message.MessageID = messageSended.MessageID;
                 message.DateUnix = messageSended.DateUnix;
@@ -265,7 +265,7 @@ namespace Conference.Screens.Fragments
                 {
                     var messageSended = await messageService.ResendMessageAsync(message.ID, parentMessage?.MessageID ?? 0);
 
-                    message.WasSend = true;
+                    message.WasSent = true;
                     message.HasSendFailed = false;
                     message.MessageID = messageSended.MessageID;
                     message.DateUnix = messageSended.DateUnix;

@@ -99,7 +99,7 @@ namespace Conference.Shared.Services
                     Sender = sender?.FullName ?? message.Title,
                     UserID = message.UserID,
                     WasSeen = message.WasSeen,
-                    WasSend = message.MessageID != 0,
+                    WasSent = message.MessageID != 0,
                     HasSendFailed = message.HasSendFailed,
                     PictureLocalPath = sender?.PictureLocalPath
                 });

@@ -36,7 +36,7 @@ namespace Conference.Shared.ViewModel
         /// </summary>
         public bool WasSeen { get; set; }
 
-        public bool WasSend { get; set; }
+        public bool WasSent { get; set; }
 
         public bool HasSendFailed { get; set; }
        
