@@ -32,7 +32,7 @@ namespace Conference.Adapters
             public TextView Location { get; set; }
             public ImageView ImgTimeIcon { get; set; }
             public ImageButton BtnSchedule { get; set; }
-            public View LeftSripe { get; set; }
+            public View LeftStripe { get; set; }
 
             public ViewHolder(View rootView) : base(rootView)
             {
@@ -44,7 +44,7 @@ namespace Conference.Adapters
                 Location = rootView.FindViewById<TextView>(Resource.Id.room_location);
                 ImgTimeIcon = rootView.FindViewById<ImageView>(Resource.Id.time_icon);
                 BtnSchedule = rootView.FindViewById<ImageButton>(Resource.Id.btn_schedule);
-                LeftSripe = rootView.FindViewById<View>(Resource.Id.left_sripe);
+                LeftStripe = rootView.FindViewById<View>(Resource.Id.left_sripe);
             }
         }
 
@@ -129,7 +129,7 @@ namespace Conference.Adapters
                 try
                 {
                     var color = Color.ParseColor(presentationItem.Session.Color);
-                    viewHolder.LeftSripe.SetBackgroundColor(color);
+                    viewHolder.LeftStripe.SetBackgroundColor(color);
                     viewHolder.BtnSchedule.SetColorFilter(color);
                     viewHolder.ImgTimeIcon.SetColorFilter(color);
                 }

@@ -88,7 +88,7 @@ namespace Conference.Adapters
             try
             {
                 var color = Android.Graphics.Color.ParseColor (item.Color);
-                vh.LeftSripe.SetBackgroundColor (color);
+                vh.LeftStripe.SetBackgroundColor (color);
                 vh.BtnSchedule.SetColorFilter (color);
                 vh.ImgTimeIcon.SetColorFilter (color);
             }
@@ -144,7 +144,7 @@ namespace Conference.Adapters
             public Android.Widget.TextView Location { get; set; }
             public Android.Widget.ImageView ImgTimeIcon { get; set; }
             public ImageButton BtnSchedule { get; set; }
-            public View LeftSripe { get; set; }
+            public View LeftStripe { get; set; }
 
             public ViewHolder (View rootView) : base (rootView)
             {
@@ -156,7 +156,7 @@ namespace Conference.Adapters
                 Location = rootView.FindViewById<Android.Widget.TextView> (Resource.Id.tv_place);
                 ImgTimeIcon = rootView.FindViewById<ImageView>(Resource.Id.img_time);
                 BtnSchedule = rootView.FindViewById<ImageButton>(Resource.Id.btn_schedule); 
-                LeftSripe = rootView.FindViewById<View>(Resource.Id.left_stripe);
+                LeftStripe = rootView.FindViewById<View>(Resource.Id.left_stripe);
             }
 		}
 
