@@ -60,7 +60,7 @@ namespace Conference.Adapters
                 _items = value;
                 // Status positions must be recomputed before the notify, because binding reads
                 // them.
-                CalculteStatusPositions();
+                CalculateStatusPositions();
                 NotifyDataSetChanged();
             }
         }
@@ -108,7 +108,7 @@ namespace Conference.Adapters
             _items.Add(message);
             // Recomputed before NotifyItemInserted so the new row binds with current status
             // positions.
-            CalculteStatusPositions();
+            CalculateStatusPositions();
             int position = ItemCount - 1;
             NotifyItemInserted(position);
             recyclerView.ScrollToPosition(position);
@@ -118,12 +118,12 @@ namespace Conference.Adapters
         {
             int position = _items.IndexOf(message);
             _items.Remove(message);
-            CalculteStatusPositions();
+            CalculateStatusPositions();
             NotifyItemRemoved(position);
             NotifyItemRangeChanged(position, Items.Count);
         }
 
-        private void CalculteStatusPositions()
+        private void CalculateStatusPositions()
         {          
             // Status markers exist only while the newest message is your own. Once a received
             // message is last, both reset and no status shows.
@@ -349,15 +349,15 @@ namespace Conference.Adapters
             // Only the first "#evaluation" becomes clickable.
             if (Shared.Helpers.Settings.UserID == message.UserID)
             {
-                int links_Starts = message.Text.IndexOf("#evaluation");
-                if (links_Starts != -1)
+                int evaluationStart = message.Text.IndexOf("#evaluation");
+                if (evaluationStart != -1)
                 {
                     var evaluationFormSpan = new EvaluationFormSpan();
                     evaluationFormSpan.Click += (View v) => OnEvaluationClick?.Invoke();
 
                     var spannableString = new SpannableString(message.Text);
                     // ExclusiveExclusive keeps text inserted at either edge outside the span.
-                    spannableString.SetSpan(evaluationFormSpan, links_Starts, links_Starts + "#evaluation".Length, SpanTypes.ExclusiveExclusive);
+                    spannableString.SetSpan(evaluationFormSpan, evaluationStart, evaluationStart + "#evaluation".Length, SpanTypes.ExclusiveExclusive);
 
                     txt.TextFormatted = spannableString;
                     // ClickableSpan gets taps only with LinkMovementMethod set. The early return
