@@ -105,41 +105,41 @@ namespace Conference.Adapters
             var results = new FilterResults();
             // This copies the list, but the person objects are shared and FullName2 is written on
             // them.
-            var Items = adapter.Items?.ToList();
+            var items = adapter.Items?.ToList();
 
-            if (Items == null)
+            if (items == null)
                 return results;
 
             if (string.IsNullOrWhiteSpace(charSequenceString))
             {
                 // Return the entire list
-                JavaObject<List<Delegate>> jo = new JavaObject<List<Delegate>>(Items);
+                JavaObject<List<Delegate>> javaObject = new JavaObject<List<Delegate>>(items);
                 // With no constraint, earlier highlighting is cleared so names show plain.
-                Items.ForEach(x => x.FullName2 = null);
-                results.Values = jo;
-                results.Count = Items.Count;
+                items.ForEach(x => x.FullName2 = null);
+                results.Values = javaObject;
+                results.Count = items.Count;
             }
             else
             {
                 // Return only the items matching the constraint
                 List<Delegate> resultsList = new List<Delegate>();
                 
-                foreach (var person in Items)
+                foreach (var person in items)
                 {
-                    List<int> options = new List<int> ();
+                    List<int> matchPositions = new List<int> ();
                     // Each name part matches by prefix, located by its first occurrence in
                     // FullName. For FullName "Ann Lee" and "le", LastName gives position 4 and
                     // "Ann <b>Le</b>e".
                     if (!string.IsNullOrWhiteSpace(person.FirstName) && person.FirstName.StartsWith(charSequenceString, StringComparison.OrdinalIgnoreCase))
-                        options.Add(person.FullName.IndexOf(person.FirstName));
+                        matchPositions.Add(person.FullName.IndexOf(person.FirstName));
 
                     if (!string.IsNullOrWhiteSpace(person.MiddleName) && person.MiddleName.StartsWith(charSequenceString, StringComparison.OrdinalIgnoreCase))
-                        options.Add(person.FullName.IndexOf(person.MiddleName));
+                        matchPositions.Add(person.FullName.IndexOf(person.MiddleName));
 
                     if (!string.IsNullOrWhiteSpace(person.LastName) && person.LastName.StartsWith(charSequenceString, StringComparison.OrdinalIgnoreCase))
-                        options.Add(person.FullName.IndexOf(person.LastName));
+                        matchPositions.Add(person.FullName.IndexOf(person.LastName));
                     
-                    if (options.Count == 0)
+                    if (matchPositions.Count == 0)
                         continue;
 
                     // With showActiveUsers set, inactive matches are added without new
@@ -151,9 +151,9 @@ namespace Conference.Adapters
                     {
                         // Each pass overwrites FullName2, so last name beats middle name, which
                         // beats first name.
-                        for (int i = 0; i < options.Count; i++)
+                        for (int i = 0; i < matchPositions.Count; i++)
                         { 
-                            int pos = options[i];
+                            int pos = matchPositions[i];
                             if (pos == 0) {
                             person.FullName2 = "<font color=#000><b>" +
                                 person.FullName.Substring (pos, charSequenceString.Length) +
@@ -171,8 +171,8 @@ namespace Conference.Adapters
                     }
                 }
 
-                var jo2 = new JavaObject<List<Delegate>>(resultsList);
-                results.Values = jo2;
+                var javaObject = new JavaObject<List<Delegate>>(resultsList);
+                results.Values = javaObject;
                 results.Count = resultsList.Count;
             }
 
@@ -190,8 +190,8 @@ namespace Conference.Adapters
             }
             else
             {
-                JavaObject<List<Delegate>> Items = results.Values as JavaObject<List<Delegate>>;
-                adapter.Matches = Items.Value;
+                JavaObject<List<Delegate>> javaObject = results.Values as JavaObject<List<Delegate>>;
+                adapter.Matches = javaObject.Value;
                 adapter.NotifyDataSetChanged();
             }
         }

@@ -66,17 +66,17 @@ namespace Conference.Adapters
                 view = inflater.Inflate(Resource.Layout.dropdown_item, null);
             }
 
-            Presentation customer = Matches[position];
+            Presentation presentation = Matches[position];
             var textView = view.FindViewById<TextView>(Android.Resource.Id.Text1);
             // Title2 holds the highlighted HTML set by the filter; when it is cleared, the plain
             // title is shown instead.
-            if (! string.IsNullOrWhiteSpace(customer.Title2) )
+            if (! string.IsNullOrWhiteSpace(presentation.Title2) )
             {
-                textView.TextFormatted = Html.FromHtml(customer.Title2);
+                textView.TextFormatted = Html.FromHtml(presentation.Title2);
             }
             else
             {
-                textView.Text = customer.Title;
+                textView.Text = presentation.Title;
             }
 
             textView.SetTextColor(defaultColor);
