@@ -38,7 +38,7 @@ namespace Conference.Adapters
 			}
 		}
 
-		public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup viewGroup, int position)
+		public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup viewGroup, int viewType)
 		{
 			var view =  LayoutInflater.From(viewGroup.Context).Inflate(Resource.Layout.drawer_row, viewGroup, false);
 			view.Click += View_Click;

@@ -42,7 +42,7 @@ namespace Conference.Adapters
         }
 
         private List<Shared.Model.Delegate> _items = new List<Shared.Model.Delegate>();
-        public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int position)
+        public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
             var view = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.peer_row, parent, false);
             view.Click += View_Click;

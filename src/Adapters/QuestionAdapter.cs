@@ -13,8 +13,8 @@ namespace Conference.Adapters
     public class QuestionAdapter : RecyclerView.Adapter
     {
         List<Question> _items;
-        private Drawable heartFull;
-        private Drawable heartEmpty;
+        private Drawable starFull;
+        private Drawable starEmpty;
 
         /// <summary>
         /// Only assigning a new list redraws everything; changing the existing list in place does
@@ -34,8 +34,8 @@ namespace Conference.Adapters
 
         public QuestionAdapter(Android.App.Activity context)
         {
-            heartFull = context.Resources.GetTintedDrawable(context, Resource.Drawable.ic_star_black_18dp, Resource.Color.colorAccent);
-            heartEmpty = context.Resources.GetTintedDrawable(context, Resource.Drawable.ic_star_border_black_18dp, Resource.Color.colorAccent);
+            starFull = context.Resources.GetTintedDrawable(context, Resource.Drawable.ic_star_black_18dp, Resource.Color.colorAccent);
+            starEmpty = context.Resources.GetTintedDrawable(context, Resource.Drawable.ic_star_border_black_18dp, Resource.Color.colorAccent);
         }
 
         #region Adapter
@@ -86,9 +86,9 @@ namespace Conference.Adapters
             }
 
             if (item.IsLiked)
-                vh.BtnLike.SetImageDrawable(heartFull);
+                vh.BtnLike.SetImageDrawable(starFull);
             else
-                vh.BtnLike.SetImageDrawable(heartEmpty);
+                vh.BtnLike.SetImageDrawable(starEmpty);
 
             // Lets the shared click handler find this row's holder from the clicked button.
             vh.ItemView.Tag = vh;

@@ -100,11 +100,11 @@ namespace Conference.Adapters
         public override void OnBindViewHolder(RecyclerView.ViewHolder holder, int position)
         {
             var item = this.Items[position];
-            var view = holder as ViewHolder;
-            view.Name.Text = item.FullName;
+            var vh = holder as ViewHolder;
+            vh.Name.Text = item.FullName;
             // The click handler reads this Tag from the button's direct parent, so the remove
             // button must sit directly under the item root.
-            view.ItemView.Tag = view;
+            vh.ItemView.Tag = vh;
         }
 
         private void btnRemove_Click(object sender, EventArgs e)

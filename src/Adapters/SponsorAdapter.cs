@@ -127,7 +127,7 @@ namespace Conference.Adapters
                 itemHolder.SectionWrapper.Visibility = ViewStates.Gone;
             }
         }
-        public void FilterByCategory(int sponsorCategory)
+        public void FilterByCategory(int sponsorCategoryID)
         {
             // Set before the null check, so the category layout applies even when no items are set
             // yet.
@@ -137,7 +137,7 @@ namespace Conference.Adapters
                 return;
 
             // Sponsors with no categories never match.
-            _items = _originalItems.Where(x => x.SponsorCategories != null && x.SponsorCategories.Any(c => c.SponsorCategoryID == sponsorCategory)).ToList();
+            _items = _originalItems.Where(x => x.SponsorCategories != null && x.SponsorCategories.Any(c => c.SponsorCategoryID == sponsorCategoryID)).ToList();
             this.NotifyDataSetChanged();
         }
 
