@@ -142,8 +142,7 @@ namespace Conference.Adapters
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            var c = parent.Context;
-            var itemView = LayoutInflater.From(c).Inflate(Resource.Layout.ListMessageItem, parent, false);
+            var itemView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.ListMessageItem, parent, false);
             var viewHolder = new ViewHolder(itemView);
             // Handlers are attached once per holder. The message is resolved from AdapterPosition
             // when clicked.

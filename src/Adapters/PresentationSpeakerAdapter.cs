@@ -74,7 +74,7 @@ namespace Conference.Adapters
             // speaker is passed on.
             rootView.Click += View_Click;
 
-            return new ViewHolder(rootView); ;
+            return new ViewHolder(rootView);
         }
 
         void View_Click(object sender, EventArgs e)

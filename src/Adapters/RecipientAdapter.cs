@@ -87,8 +87,7 @@ namespace Conference.Adapters
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            var c = parent.Context;
-            var itemView = LayoutInflater.From(c).Inflate(Resource.Layout.ListRecipientItemView, parent, false);
+            var itemView = LayoutInflater.From(parent.Context).Inflate(Resource.Layout.ListRecipientItemView, parent, false);
             ViewHolder vh = new ViewHolder(itemView);
             // The handler is attached once per holder, not on every bind, so recycled holders
             // never stack handlers. The row is worked out when the click happens.

@@ -82,7 +82,7 @@ namespace Conference.Adapters
             vh.PresentationTitle.Text = item.Title;
             vh.Speaker.Text = item.Speaker;
             vh.Location.Text = item.Location;
-            vh.BtnSchedule.Tag = (Java.Lang.Object)position;
+            vh.BtnSchedule.Tag = position;
             // ParseColor throws on a string it cannot read. Such items skip the tint rather than
             // failing the bind.
             try
@@ -124,14 +124,13 @@ namespace Conference.Adapters
 
         public void AnimateScheduleButtonToRemove(ImageButton btnSchedule)
         {
-            var properties = btnSchedule;
             // A zero-length rotation of 45 degrees about the centre, kept by FillAfter, shows the
             // button already turned. It is re-applied on every bind so each shown cell has it.
             var anim = new RotateAnimation(0, 45,
                 Dimension.RelativeToSelf, 0.5f, Dimension.RelativeToSelf, 0.5f);
             anim.Duration = 0;
             anim.FillAfter = true;
-            properties.StartAnimation(anim);
+            btnSchedule.StartAnimation(anim);
         }
 
 		public class ViewHolder : RecyclerView.ViewHolder
