@@ -85,7 +85,7 @@ namespace Conference.Adapters
             var view = LayoutInflater.From(context).Inflate(Resource.Layout.industry_row, parent, false);
             view.Click += itemClick;
             var holder = new ViewHolder(view);
-            holder.Industries.DrawUserInteresrs();
+            holder.Industries.DrawUserInterests();
             holder.Industries.OnSelectedIndustry += industryID =>
             {
                 if (industryID < 0)

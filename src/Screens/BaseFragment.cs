@@ -83,7 +83,7 @@ namespace Conference.Screens
 
         public override void OnActivityCreated(Bundle savedInstanceState)
         {
-            IsViewDestoyed = false;
+            IsViewDestroyed = false;
             base.OnActivityCreated(savedInstanceState);
 
             // hideDropdownPicker defaults to true, so a subclass must set it to false before this
@@ -270,11 +270,11 @@ namespace Conference.Screens
         public bool hideDropdownPicker = true;
 
         //so we can avoid errors when calling back view from activity result when the url browser closes
-        protected bool IsViewDestoyed { get; set; }
+        protected bool IsViewDestroyed { get; set; }
 
         public override void OnDestroyView()
         {
-            IsViewDestoyed = true;
+            IsViewDestroyed = true;
             base.OnDestroyView();
         }
 

@@ -229,7 +229,7 @@ namespace Conference.Screens.Activities
                 name = fragment.GetType().FullName;
             }
 
-            var isPoped = false;
+            var isPopped = false;
 
             try {
                 // Only fragments without arguments can be reused. PopBackStackImmediate with flags
@@ -237,14 +237,14 @@ namespace Conference.Screens.Activities
                 // entry has that name. Fragments with arguments always get a new transaction so
                 // their arguments apply.
                 if (fragment.Arguments == null && SupportFragmentManager.BackStackEntryCount > 0) {
-                    isPoped = SupportFragmentManager.PopBackStackImmediate(name, 0);
+                    isPopped = SupportFragmentManager.PopBackStackImmediate(name, 0);
                 }
             }
             catch (Exception ex) {
                 LogService.Error(this, ex);
             }
 
-            if (isPoped) {
+            if (isPopped) {
                 return;
             }
 

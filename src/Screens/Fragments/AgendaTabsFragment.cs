@@ -102,7 +102,7 @@ namespace Conference.Screens.Fragments
                 var ev = await eventService.EventRepo.GetEventAsync(true);
                 if (selectedDay < 0)
                     selectedDay = await eventService.GetNearestDayAsync();
-                if (IsViewDestoyed || ev == null)
+                if (IsViewDestroyed || ev == null)
                     return;
 
                 buildingTabs = true;

@@ -134,7 +134,7 @@ namespace Conference.Screens.Fragments
 
                 // The fetch may finish after the view is gone; touching the list or empty view
                 // then would use views that are no longer shown.
-                if (IsViewDestoyed)
+                if (IsViewDestroyed)
                 {
                     return;
                 }

@@ -140,7 +140,7 @@ namespace Conference.Screens.Fragments
         private void UpdateUI(List<EvaluationFormResult> results)
         {
             // The data arrives asynchronously, and the view may be gone by the time it does.
-            if (IsViewDestoyed)
+            if (IsViewDestroyed)
             {
                 return;
             }

@@ -88,7 +88,7 @@ namespace Conference.Screens.Fragments
         /// <summary>
         /// async void: exceptions from the load are caught here, as nothing can await this
         /// override. The fragment may be stopped or its view destroyed before the await resumes,
-        /// which is why UpdateUI checks IsViewDestoyed first.
+        /// which is why UpdateUI checks IsViewDestroyed first.
         /// </summary>
         public override async void OnStart()
         {
@@ -159,7 +159,7 @@ namespace Conference.Screens.Fragments
         /// </summary>
         void UpdateUI(Event ev)
         {
-            if (IsViewDestoyed)
+            if (IsViewDestroyed)
                 return;
 
             // Images are loaded only when a local path exists; otherwise the view keeps whatever

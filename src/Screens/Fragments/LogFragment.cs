@@ -92,7 +92,7 @@ namespace Conference.Screens.Fragments
 			logAdapter.Items = items;
 
 			// The load is async; if the view went away meanwhile, the views are not touched.
-			if (IsViewDestoyed)
+			if (IsViewDestroyed)
 			{
 				return;
 			}

@@ -70,7 +70,7 @@ namespace Conference.Screens.Fragments
 
                 // The fetch can finish after the view is gone; touching webView then would use a
                 // destroyed view.
-                if (IsViewDestoyed) return;
+                if (IsViewDestroyed) return;
 
                 // The HTML page takes priority; the image path is used only when no HTML path is
                 // set.

@@ -416,7 +416,7 @@ namespace Conference.Screens.Fragments
 
             // Every await above can outlast the view. Stop before touching the adapter and the
             // fields of a destroyed view.
-            if (IsViewDestoyed)
+            if (IsViewDestroyed)
                 return;
 
             var personAutoComplete = new PersonAutocompleteAdapter(people);

@@ -327,7 +327,7 @@ namespace Conference.Screens.Fragments
 
                 // The view may have been torn down while awaiting; touching its widgets after that
                 // is skipped.
-                if (this.IsViewDestoyed)
+                if (this.IsViewDestroyed)
                 {
                     return;
                 }

@@ -125,7 +125,7 @@ namespace Conference.Screens.Fragments
 
             // The view may be torn down while the lookup is awaited. The edit fields must not be
             // touched after that.
-            if (IsViewDestoyed)
+            if (IsViewDestroyed)
             {
                 return;
             }

@@ -117,7 +117,7 @@ namespace Conference.Screens.Fragments
 
                 // The view can be destroyed while the notes load. Touching noteList or emptyView
                 // after that would act on views that are no longer shown.
-                if (IsViewDestoyed) return;
+                if (IsViewDestroyed) return;
 
                 // An empty result hides the list and shows the empty state instead. The list and
                 // the empty state are never visible together.

@@ -271,7 +271,7 @@ namespace Conference.Screens.Fragments
                 this.position = await this.delegateService.GetDelegatePositionAsync(this.person.UserID);
 
                 // The view may be gone after the awaits; widgets are not touched then.
-                if (this.IsViewDestoyed)
+                if (this.IsViewDestroyed)
                 {
                     return;
                 }

@@ -75,7 +75,7 @@ namespace Conference.Screens.Fragments
                 delegates = await delegateService.GetPeopleAsync();
                 companies = delegates.Select(x => x.CompanyName).Where(x => !string.IsNullOrWhiteSpace(x)).Distinct().OrderBy(x => x).ToList();
 
-                if (!IsViewDestoyed && current?.View != null)
+                if (!IsViewDestroyed && current?.View != null)
                     current.LoadData(delegates, companies);
             }
             catch (Exception ex)

@@ -237,7 +237,7 @@ namespace Conference.Screens.Fragments
                 LogVisit(ModuleType.Presentation, RecordType.Presentation, presentation.PresentationID);
                 // The await calls above can finish after the view is gone, and touching the
                 // widgets then would fail. Logging the visit still happens either way.
-                if (IsViewDestoyed)
+                if (IsViewDestroyed)
                     return;
 
                 UpdateUI();
@@ -453,7 +453,7 @@ namespace Conference.Screens.Fragments
         {
             // Can also be called from the dialog callback after the view is destroyed. The check
             // avoids setting text on released widgets.
-            if (IsViewDestoyed)
+            if (IsViewDestroyed)
                 return;
 
             if (presentation.IsScheduled)

@@ -297,7 +297,7 @@ namespace Conference.Screens.Fragments
                 var questions = await questionService.GetQuestionsAsync(presentationId);
                 // The view can be destroyed during the await, and its widgets must not be touched
                 // after that.
-                if (IsViewDestoyed)
+                if (IsViewDestroyed)
                     return;
                 // An empty result shows the placeholder text instead of a blank list.
                 if (questions.Count == 0)

@@ -92,7 +92,7 @@ namespace Conference.Screens.Fragments
             try
             {
                 var ev = await eventService.EventRepo.GetEventAsync(true);
-                if (IsViewDestoyed || ev == null)
+                if (IsViewDestroyed || ev == null)
                     return;
 
                 buildingTabs = true;
@@ -123,7 +123,7 @@ namespace Conference.Screens.Fragments
             var day = selectedDay;
             var items = await scheduleService.GetScheduleAsync(day);
             // A later tap on another day wins over a slower earlier load.
-            if (IsViewDestoyed || day != selectedDay)
+            if (IsViewDestroyed || day != selectedDay)
                 return;
             scheduleAdapter.Items = items;
             txtEmpty.Visibility = items.Count == 0 ? ViewStates.Visible : ViewStates.Gone;
@@ -170,7 +170,7 @@ namespace Conference.Screens.Fragments
                 try
                 {
                     await scheduleService.DeleteAsync(item.ID);
-                    if (!IsViewDestoyed)
+                    if (!IsViewDestroyed)
                     {
                         scheduleAdapter.Remove(item);
                         txtEmpty.Visibility = scheduleAdapter.ItemCount == 0 ? ViewStates.Visible : ViewStates.Gone;

@@ -102,7 +102,7 @@ namespace Conference.Screens.Fragments
 
                 // The await can resume after the view was torn down; returning here keeps the code
                 // from touching buttons of a destroyed layout.
-                if (IsViewDestoyed)
+                if (IsViewDestroyed)
                 {
                     return;
                 }

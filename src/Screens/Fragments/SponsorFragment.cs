@@ -245,7 +245,7 @@ namespace Conference.Screens.Fragments
 
                 // The awaits above can finish after the view is destroyed; touching the views then
                 // would fail, so the result is dropped.
-                if (IsViewDestoyed)
+                if (IsViewDestroyed)
                 {
                     return;
                 }

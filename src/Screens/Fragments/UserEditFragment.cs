@@ -315,7 +315,7 @@ namespace Conference.Screens.Fragments
                 // The awaits above can finish after the view has been torn down. Writing to the
                 // widgets at that point would touch views that no longer exist, so the update is
                 // skipped.
-                if (IsViewDestoyed)
+                if (IsViewDestroyed)
                 {
                     return;
                 }
@@ -499,7 +499,7 @@ namespace Conference.Screens.Fragments
         {
             // Dismissing a dialog whose window is gone can throw. Together with the guard, the
             // catch keeps teardown from crashing and only logs the error.
-            if (IsViewDestoyed)
+            if (IsViewDestroyed)
             {
                 return;
             }

@@ -155,7 +155,7 @@ namespace Conference.Screens.Fragments
 
                 // The loads are awaited, so the view may be gone by now; the UI is updated only
                 // while it exists. The progress bar is hidden in every case.
-                if (IsViewDestoyed)
+                if (IsViewDestroyed)
                 {
                     return;
                 }

@@ -22,8 +22,8 @@ namespace Conference.Screens.Views
     {
         public int DelegateID = -1;
 
-        public delegate void IndustrySelectedEvntHandler(int industry);
-        public event IndustrySelectedEvntHandler OnSelectedIndustry;
+        public delegate void IndustrySelectedEventHandler(int industry);
+        public event IndustrySelectedEventHandler OnSelectedIndustry;
 
         public List<Shared.ViewModel.DelegateIndustryViewModel> delegateIndustries;
         List<Button> tagButtons;
@@ -66,7 +66,7 @@ namespace Conference.Screens.Views
         /// Creates the fixed four buttons once; call before UpdateIndustries, which only fills
         /// buttons already created. Calling it again adds another set of rows.
         /// </summary>
-        public void DrawUserInteresrs()
+        public void DrawUserInterests()
         {
             Orientation = Orientation.Vertical;
             this.SetGravity(GravityFlags.Center);

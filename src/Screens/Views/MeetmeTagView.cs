@@ -22,8 +22,8 @@ namespace Conference.Screens.Views
     {
         public int DelegateID = -1;
 
-        public delegate void TagSelectedEvntHandler(int tag);
-        public event TagSelectedEvntHandler OnSelectedTag;
+        public delegate void TagSelectedEventHandler(int tag);
+        public event TagSelectedEventHandler OnSelectedTag;
 
         public List<Shared.ViewModel.DelegateTagViewModel> delegateTags;
         List<Button> tagButtons;
@@ -66,7 +66,7 @@ namespace Conference.Screens.Views
         /// Creates the fixed four buttons once; call before UpdateTags, which only fills buttons
         /// already created. Calling it again adds another set of rows.
         /// </summary>
-        public void DrawUserInteresrs()
+        public void DrawUserInterests()
         {
             Orientation = Orientation.Vertical;
             this.SetGravity(GravityFlags.Center);
