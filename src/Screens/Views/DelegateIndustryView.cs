@@ -32,11 +32,11 @@ namespace Conference.Screens.Views
         {
             get
             {
-                return tags.Count(x => x.Selected);
+                return industries.Count(x => x.Selected);
             }
         }
 
-        private List<DelegateIndustryViewModel> tags = new List<DelegateIndustryViewModel>();
+        private List<DelegateIndustryViewModel> industries = new List<DelegateIndustryViewModel>();
 
         public DelegateIndustryView(Context context, Android.Util.IAttributeSet attrs)
             : base(context, attrs)
@@ -48,8 +48,8 @@ namespace Conference.Screens.Views
             tooManyFormat = Context.GetString(Resource.String.MsgToManyTags);
         }
 
-        public DelegateIndustryView(IntPtr a, Android.Runtime.JniHandleOwnership b)
-            : base(a, b)
+        public DelegateIndustryView(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
+            : base(handle, transfer)
         {
         }
 
@@ -71,7 +71,7 @@ namespace Conference.Screens.Views
         }
 
         /// <summary>
-        /// Rebuilds every button from scratch; a null list keeps the previous tags, so calling with
+        /// Rebuilds every button from scratch; a null list keeps the previous industries, so calling with
         /// null just redraws the current state.
         /// </summary>
         public void PopulateIndustries(List<DelegateIndustryViewModel> newIndustries, bool allowChanges = false)
@@ -80,16 +80,16 @@ namespace Conference.Screens.Views
             
             if (newIndustries != null)
             {
-                tags = newIndustries;
+                industries = newIndustries;
             }
 
             Orientation = Orientation.Vertical;
             this.SetGravity(GravityFlags.Center);
             LinearLayout rowLayout = null;
 
-            for (var i = 0; i < tags.Count; i++)
+            for (var i = 0; i < industries.Count; i++)
             {
-                var tag = tags[i];
+                var industry = industries[i];
                 var section = new Button(Context);
 
                 if (allowChanges)
@@ -99,24 +99,24 @@ namespace Conference.Screens.Views
                         var senderBtn = sender as Button;
                         var industryId = (int)senderBtn.Tag;
 
-                        foreach (var x in tags)
+                        foreach (var x in industries)
                         {
                             if (x.IndustryID == industryId)
                             {
                                 // The cap only blocks turning a tag on: with MaxCount 4 and four
                                 // already selected, a fifth tap shows the warning, while tapping a
                                 // selected one still deselects it.
-                                if (!tag.Selected && SelectedCount >= MaxCount)
+                                if (!industry.Selected && SelectedCount >= MaxCount)
                                 {
                                     ToastHelper.ShowWarning(Context, string.Format(tooManyFormat, MaxCount), ToastLength.Long);
                                     return;
                                 }
 
-                                // The toggle reads the captured tag rather than x; both refer to
+                                // The toggle reads the captured industry rather than x; both refer to
                                 // the item whose IndustryID matches the button, so the new state
                                 // is the inverse of that item's old one.
-                                x.Selected = !tag.Selected;
-                                SetButtonState(senderBtn, tag.Selected);
+                                x.Selected = !industry.Selected;
+                                SetButtonState(senderBtn, industry.Selected);
                             }
                         }
                     };
@@ -126,7 +126,7 @@ namespace Conference.Screens.Views
                 section.SetMinimumHeight(0);
                 section.SetTypeface(Typeface.Default, TypefaceStyle.Normal);
 
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 {
                     section.StateListAnimator = null;
                 }
@@ -136,17 +136,17 @@ namespace Conference.Screens.Views
                 var tagWidth = (Resources.DisplayMetrics.WidthPixels - DimensionHelper.DpToPx(60)) / 3;
 
                 section.SetAllCaps(false);
-                section.Text = tag.Name;
+                section.Text = industry.Name;
                 // The button Tag carries the IndustryID, which the click handler casts back to int
                 // to find the matching item.
-                section.Tag = tag.IndustryID;
+                section.Tag = industry.IndustryID;
                 section.Id = 100000 + i;
                 var sectionParams = new LinearLayout.LayoutParams(tagWidth, LayoutParams.WrapContent);
                 sectionParams.SetMargins(0, 0, DimensionHelper.DpToPx(8), 0);
                 section.LayoutParameters = sectionParams;
                 section.SetTextSize(Android.Util.ComplexUnitType.Dip, 12.0f);
 
-                if (tag.Selected)
+                if (industry.Selected)
                 {
                     section.SetBackgroundResource(Resource.Drawable.meetme_tags_bg_selected);
                     section.SetTextColor(this.Resources.GetColor(Resource.Color.profile_interests_selected));
@@ -186,7 +186,7 @@ namespace Conference.Screens.Views
         /// </summary>
         public List<int> GetSelectedIndustries()
         {
-            return tags.Where(x => x.Selected).Select(x => x.IndustryID).ToList();
+            return industries.Where(x => x.Selected).Select(x => x.IndustryID).ToList();
         }
 
         private void SetButtonState(Button btn, bool selected)

@@ -47,8 +47,8 @@ namespace Conference.Screens.Views
             tooManyFormat = Context.GetString(Resource.String.MsgToManyTags);
         }
 
-        public DelegateTagView(IntPtr a, Android.Runtime.JniHandleOwnership b)
-            : base(a, b)
+        public DelegateTagView(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
+            : base(handle, transfer)
         {
         }
 
@@ -125,7 +125,7 @@ namespace Conference.Screens.Views
                 section.SetMinimumHeight(0);
                 section.SetTypeface(Typeface.Default, TypefaceStyle.Normal);
 
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 {
                     section.StateListAnimator = null;
                 }

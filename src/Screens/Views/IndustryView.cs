@@ -40,8 +40,8 @@ namespace Conference.Screens.Views
             tagButtons = new List<Button>();
         }
 
-        public IndustryView(IntPtr a, Android.Runtime.JniHandleOwnership b)
-            : base(a, b)
+        public IndustryView(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
+            : base(handle, transfer)
         {
         }
 
@@ -84,7 +84,7 @@ namespace Conference.Screens.Views
             {
                 var section = new Button(Context);
 
-                if ((int)Build.VERSION.SdkInt >= 21)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 {
                     section.StateListAnimator = null;
                 }
@@ -147,7 +147,7 @@ namespace Conference.Screens.Views
                         selectedIndustries.Add(t);
                 }
 
-                var rows = Math.Ceiling((double)((double)selectedIndustries.Count / (double)2));
+                var rows = Math.Ceiling((double)selectedIndustries.Count / 2);
 
                 for (int i = 0; i < tagButtons.Count; i++)
                 {

@@ -40,8 +40,8 @@ namespace Conference.Screens.Views
             tagButtons = new List<Button>();
         }
 
-        public MeetmeTagView(IntPtr a, Android.Runtime.JniHandleOwnership b)
-            : base(a, b)
+        public MeetmeTagView(IntPtr handle, Android.Runtime.JniHandleOwnership transfer)
+            : base(handle, transfer)
         {
         }
 
@@ -84,7 +84,7 @@ namespace Conference.Screens.Views
             {
                 var section = new Button(Context);
 
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 21)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Lollipop)
                 {
                     section.StateListAnimator = null;
                 }
@@ -148,7 +148,7 @@ namespace Conference.Screens.Views
                         selectedTags.Add(t);
                 }
 
-                var rows = Math.Ceiling((double)((double)selectedTags.Count / (double)2));
+                var rows = Math.Ceiling((double)selectedTags.Count / 2);
 
                 for (int i = 0; i < tagButtons.Count; i++)
                 {

@@ -8,7 +8,7 @@ namespace Conference.Screens.Views
     public class UserPicture : RelativeLayout
     {
 		
-		public ImageView pictureImage2;
+		public ImageView pictureImage;
 		
         public UserPicture(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
@@ -30,14 +30,14 @@ namespace Conference.Screens.Views
 			int picWidth = (int)Resources.GetDimension(Resource.Dimension.cpb_default_stroke_width);
 			int picInnerPadding = picWidth - 2;
 			int horizontalOuterPadding = (int)Resources.GetDimension(Resource.Dimension.activity_horizontal_margin);
-			int topPadding = (int)Resources.GetDimension(Resource.Dimension.activity_vertical_margin);
+			int shortLineLength = (int)Resources.GetDimension(Resource.Dimension.activity_vertical_margin);
 			int picOuterPadding = picWidth / 2;
 
 			// This is the x where the left line starts: half of the width left after the inner
 			// padding, both side margins and both short lines are taken off. The right line then
 			// starts at the mirrored point.
-			int equalLinesLength = (displayMetrics.WidthPixels - picInnerPadding - 2 * horizontalOuterPadding - 2 * topPadding) / 2;
-			int lineWidth = displayMetrics.WidthPixels - topPadding - equalLinesLength;
+			int leftLineStart = (displayMetrics.WidthPixels - picInnerPadding - 2 * horizontalOuterPadding - 2 * shortLineLength) / 2;
+			int rightLineStart = displayMetrics.WidthPixels - shortLineLength - leftLineStart;
 
 			Paint paint = new Paint();
 			paint.Color = Color.LightGray;
@@ -45,8 +45,8 @@ namespace Conference.Screens.Views
 			paint.SetStyle(Paint.Style.Stroke);
 			paint.Flags = PaintFlags.AntiAlias;
 
-			canvas.DrawLine(equalLinesLength, picOuterPadding, equalLinesLength + topPadding, picOuterPadding, paint);
-			canvas.DrawLine(lineWidth, picOuterPadding, lineWidth + topPadding, picOuterPadding, paint);
+			canvas.DrawLine(leftLineStart, picOuterPadding, leftLineStart + shortLineLength, picOuterPadding, paint);
+			canvas.DrawLine(rightLineStart, picOuterPadding, rightLineStart + shortLineLength, picOuterPadding, paint);
 			
 			// The circle is centred horizontally on the screen, at height picWidth/2, with radius
 			// (picWidth - 2)/2.
