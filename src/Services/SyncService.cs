@@ -167,10 +167,10 @@ namespace Conference.Services
         /// </summary>
         private void StopService(bool wasError, bool isFirstStart = false)
         {
-            var notification = new Intent(STOP_ACTION);
-            notification.PutExtra(END_WITH_ERROR, wasError);
-            notification.PutExtra(IS_FIRST_START, isFirstStart);
-            SendBroadcast(notification);
+            var broadcast = new Intent(STOP_ACTION);
+            broadcast.PutExtra(END_WITH_ERROR, wasError);
+            broadcast.PutExtra(IS_FIRST_START, isFirstStart);
+            SendBroadcast(broadcast);
             StopSelf();
         }
 
@@ -244,17 +244,17 @@ namespace Conference.Services
                 case ModuleType.Delegate: name = GetString(Resource.String.loading_delegates); break;
             }
 
-            string p = string.Empty;
+            string countSuffix = string.Empty;
             // The count suffix is added only when it makes sense, e.g. 3 of 10 gives " (3/10)";
             // module-change events pass 0/0 and get no suffix.
             if (current <= total && total != 0)
             {
-                p = string.Format(" ({0}/{1})", current, total);
+                countSuffix = string.Format(" ({0}/{1})", current, total);
             }
 
-            var notification = new Intent(UPDATE_PROGRESS_ACTION);
-            notification.PutExtra(UPDATE_PROGRESS_TEXT, name + p);
-            SendBroadcast(notification);
+            var broadcast = new Intent(UPDATE_PROGRESS_ACTION);
+            broadcast.PutExtra(UPDATE_PROGRESS_TEXT, name + countSuffix);
+            SendBroadcast(broadcast);
 
         }
 
