@@ -252,8 +252,7 @@ namespace Conference.Screens
 
                 try
                 {
-                    var result = JsonConvert.DeserializeObject<T>(json);
-                    return result;
+                    return JsonConvert.DeserializeObject<T>(json);
                 }
                 catch
                 {
