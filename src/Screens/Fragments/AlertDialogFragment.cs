@@ -30,7 +30,7 @@ namespace Conference.Screens.Fragments
         private string message = string.Empty;
         private string button_ok = string.Empty;
         private string button_cancel = string.Empty;
-        private bool isDesctructive;
+        private bool isDestructive;
 
         Button btnOK;
         Button btnCancel;
@@ -64,7 +64,7 @@ namespace Conference.Screens.Fragments
             if (Arguments != null)
             {
                 message = Arguments.GetString(MESSAGE, string.Empty);
-                isDesctructive = Arguments.GetBoolean(DESTRUCTIVE, false);
+                isDestructive = Arguments.GetBoolean(DESTRUCTIVE, false);
                 button_ok = Arguments.GetString(BUTTON_OK, GetString(Resource.String.Alert_Dialog_BtnOk));
                 button_cancel = Arguments.GetString(BUTTON_CANCEL, GetString(Resource.String.Alert_Dialog_BtnCancel));
             }
@@ -89,7 +89,7 @@ namespace Conference.Screens.Fragments
             dialog_message.Text = message;
             btnOK.Text = button_ok;
             btnCancel.Text = button_cancel;
-            if (isDesctructive)
+            if (isDestructive)
             {
                 btnOK.SetTextColor(Resources.GetColor(Resource.Color.dark_red));
             }

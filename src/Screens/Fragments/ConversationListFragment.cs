@@ -110,12 +110,12 @@ namespace Conference.Screens.Fragments
             }
         }
 
-        void messageViewReceiver_OnMessageReceived(int messageOriginalMessageID, MessageViewModel message, Action<bool> completition)
+        void messageViewReceiver_OnMessageReceived(int messageOriginalMessageID, MessageViewModel message, Action<bool> completion)
         {
            // Reloads without the progress bar so an incoming message refreshes the list quietly;
            // the callback reports success without waiting for the reload.
            LoadDataAsync(false).Forget(); ;
-            completition?.Invoke(true);
+            completion?.Invoke(true);
         }
 
         async Task LoadDataAsync(bool showProgress = true)
@@ -124,12 +124,12 @@ namespace Conference.Screens.Fragments
 
             try
             {
-                List<ConversationListViewModel> messeges = null;
+                List<ConversationListViewModel> messages = null;
                 // The lock serialises fetches so overlapping loads, such as OnStart and a received
                 // message, do not run the service call at the same time.
                 using (await locker.LockAsync())
                 {
-                    messeges = await messageService.GetConversationsAsync();
+                    messages = await messageService.GetConversationsAsync();
                 }
 
                 // The fetch may finish after the view is gone; touching the list or empty view
@@ -141,9 +141,9 @@ namespace Conference.Screens.Fragments
 
                 // An empty result keeps the previous adapter items and only swaps to the empty
                 // view.
-                if (messeges.Count != 0)
+                if (messages.Count != 0)
                 {
-                    conversationAdapter.Items = messeges;
+                    conversationAdapter.Items = messages;
                     emptyView.Visibility = ViewStates.Gone;
                     conversationList.Visibility = ViewStates.Visible;
                 }

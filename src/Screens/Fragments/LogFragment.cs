@@ -97,7 +97,7 @@ namespace Conference.Screens.Fragments
 				return;
 			}
 
-			UpdateVisiblity(items);
+			UpdateVisibility(items);
 		}
 
 		private async Task DeleteAllAsync()
@@ -105,10 +105,10 @@ namespace Conference.Screens.Fragments
 			await LogService.ClearTableAsync();
 			logAdapter.Items = new List<Shared.Model.Log>();
 			// Passing null selects the empty state, the same as an empty list.
-			UpdateVisiblity(null);
+			UpdateVisibility(null);
 		}
 
-		private void UpdateVisiblity(List<Shared.Model.Log> items)
+		private void UpdateVisibility(List<Shared.Model.Log> items)
 		{
 			if (items != null && items.Count > 0)
 			{

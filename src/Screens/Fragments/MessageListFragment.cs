@@ -130,14 +130,14 @@ namespace Conference.Screens.Fragments
             {
                 // Local and server IDs are copied onto the same view model the adapter holds, so a
                 // redraw is enough to show the new state.
-                var messageSended = await this.messageService.SendAsync(message.Text, originalMessageID, parentID);
+                var sentMessage = await this.messageService.SendAsync(message.Text, originalMessageID, parentID);
 
-                localMessageID = messageSended.LocalMessageID;
+                localMessageID = sentMessage.LocalMessageID;
                 message.ID = localMessageID;
                 message.WasSent = true;
                 message.HasSendFailed = false;
-                message.MessageID = messageSended.MessageID;
-                message.DateUnix = messageSended.DateUnix;
+                message.MessageID = sentMessage.MessageID;
+                message.DateUnix = sentMessage.DateUnix;
 
                 adapter.NotifyDataSetChanged();
             }
@@ -176,14 +176,14 @@ namespace Conference.Screens.Fragments
         }
 
         /// <summary>
-        /// Called by the broadcast receiver for each incoming message; completition reports whether
+        /// Called by the broadcast receiver for each incoming message; completion reports whether
         /// this screen handled it.
         /// </summary>
-        private void messageViewReceiver_OnMessageReceived(int messageOriginalMessageID, MessageViewModel message, Action<bool> completition)
+        private void messageViewReceiver_OnMessageReceived(int messageOriginalMessageID, MessageViewModel message, Action<bool> completion)
         {
             if (this.originalMessageID != messageOriginalMessageID)
             {
-                completition?.Invoke(false);
+                completion?.Invoke(false);
                 return;
             }
 
@@ -197,7 +197,7 @@ namespace Conference.Screens.Fragments
                     // but not added twice.
                     if (this.adapter.Items.Any(x => x.MessageID == message.MessageID))
                     {
-                        completition?.Invoke(true);
+                        completion?.Invoke(true);
                         return;
                     }
                     this.adapter.Add(message, this.messageList);
@@ -222,7 +222,7 @@ namespace Conference.Screens.Fragments
 
             // true tells the receiver this screen took the message, while false above means it
             // belongs to another thread.
-            completition?.Invoke(true);
+            completion?.Invoke(true);
         }
 
         private void adapter_OnScheduleClick(MessageViewModel message)
@@ -263,12 +263,12 @@ namespace Conference.Screens.Fragments
                 this.adapter.Add(message, this.messageList);
                 try
                 {
-                    var messageSended = await messageService.ResendMessageAsync(message.ID, parentMessage?.MessageID ?? 0);
+                    var sentMessage = await messageService.ResendMessageAsync(message.ID, parentMessage?.MessageID ?? 0);
 
                     message.WasSent = true;
                     message.HasSendFailed = false;
-                    message.MessageID = messageSended.MessageID;
-                    message.DateUnix = messageSended.DateUnix;
+                    message.MessageID = sentMessage.MessageID;
+                    message.DateUnix = sentMessage.DateUnix;
                     adapter.NotifyDataSetChanged();
                 }
                 catch (Exception e)
