@@ -80,8 +80,8 @@ namespace Conference.Screens.Fragments
 			// The clicked view's adapter position indexes Items, so Items must hold the same list
 			// the adapter is showing.
 			var position = delegateList.GetChildAdapterPosition((View)sender);
-			var p = delegateAdapter.Items[position];
-			FragmentActivity?.StartFragment(PersonDetailFragment.NewInstance(p.DelegateID));
+			var person = delegateAdapter.Items[position];
+			FragmentActivity?.StartFragment(PersonDetailFragment.NewInstance(person.DelegateID));
 		}
 
         public override void OnStart()

@@ -34,7 +34,7 @@ namespace Conference.Screens.Fragments
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
 		{
 			// Fallback when no start date was given: today on the device clock.
-			var calendar = DateTime.Now;
+			var date = DateTime.Now;
 
 			if (Arguments != null)
 			{
@@ -43,12 +43,12 @@ namespace Conference.Screens.Fragments
 				// GetLong returns 0 for a missing key, so a Unix time of exactly 0 is treated as
 				// absent and today's date is shown.
 				if (unixTime != 0)
-					calendar = TimeZoneHelper.ConvertToTimeZone(unixTime, timeZone);
+					date = TimeZoneHelper.ConvertToTimeZone(unixTime, timeZone);
 			}
 
 			// DatePickerDialog takes a zero-based month, so a DateTime month of 3 (March) is
 			// passed as 2.
-			var dialog = new DatePickerDialog(Activity, this, calendar.Year, calendar.Month - 1, calendar.Day);
+			var dialog = new DatePickerDialog(Activity, this, date.Year, date.Month - 1, date.Day);
 			return dialog;
 		}
 

@@ -560,7 +560,7 @@ namespace Conference.Screens.Fragments
                     break;
                 }
 
-                List<EvaluationFormResult> resultsTmp = new List<EvaluationFormResult>();
+                List<EvaluationFormResult> questionResults = new List<EvaluationFormResult>();
 
                 switch (question.QuestionType)
                 {
@@ -568,30 +568,30 @@ namespace Conference.Screens.Fragments
                         var yesNoResult = GetResultYesNo(question, views);
                         if (yesNoResult != null)
                         {
-                            resultsTmp.Add(yesNoResult);
+                            questionResults.Add(yesNoResult);
                         }
                         break;
                     case EvaluationFormQuestionType.SingleTextbox:
                     case EvaluationFormQuestionType.MultipleTextbox:
                     case EvaluationFormQuestionType.TopSpeaker:
                     case EvaluationFormQuestionType.TopPresentation:
-                        resultsTmp = GetResultFromTextViews(question, views);
+                        questionResults = GetResultFromTextViews(question, views);
                         break;
                     case EvaluationFormQuestionType.Stars:
                         var starsResult = GetResultStars(question, views);
                         if (starsResult != null)
                         {
-                            resultsTmp.Add(starsResult);
+                            questionResults.Add(starsResult);
                         }
                         break;
                     case EvaluationFormQuestionType.MultipleChoice:
-                        resultsTmp = GetResultMultipleChoice(question, views);
+                        questionResults = GetResultMultipleChoice(question, views);
                         break;
                 }
 
                 // A null list counts as zero answers. For example, an empty RadioGroup yields null
                 // from GetResultMultipleChoice.
-                if (validate && question.IsRequired && (resultsTmp?.Count ?? 0) != question.ControlCount)
+                if (validate && question.IsRequired && (questionResults?.Count ?? 0) != question.ControlCount)
                 {
                     Activity?.RunOnUiThread(() =>
                     {
@@ -601,9 +601,9 @@ namespace Conference.Screens.Fragments
                     return null;
                 }
 
-                if (resultsTmp != null)
+                if (questionResults != null)
                 {
-                    results.AddRange(resultsTmp);
+                    results.AddRange(questionResults);
                 }
             }
 
@@ -732,8 +732,8 @@ namespace Conference.Screens.Fragments
                     views.AddRange(GetViewsByTag((ViewGroup)child, tag));
                 }
 
-                var t = child.Tag;
-                if (t != null && t.ToString() == tag)
+                var childTag = child.Tag;
+                if (childTag != null && childTag.ToString() == tag)
                 {
                     views.Add(child);
                 }

@@ -68,16 +68,16 @@ namespace Conference.Screens.Fragments
             industryList.AddItemDecoration(new DividerItemDecoration(this.Activity, null, 72));
             industryList.Visibility = ViewStates.Gone;
             industryAdapter = new IndustryAdapter(Activity, delegate_Click, SetSearchViewText);
-            RecyclerView.LayoutManager linearLayoutManager = new LinearLayoutManager(this.Activity);
-            industryList.SetLayoutManager(linearLayoutManager);
+            RecyclerView.LayoutManager industryLayoutManager = new LinearLayoutManager(this.Activity);
+            industryList.SetLayoutManager(industryLayoutManager);
             industryList.SetAdapter(industryAdapter);
 
             autocompleteList = view.FindViewById<RecyclerView>(Resource.Id.IndustryAutocompleteRecyclerView);
             autocompleteList.AddItemDecoration(new DividerItemDecoration(Activity, null, 16));
             autocompleteList.Visibility = ViewStates.Gone;
             autocompleteAdapter = new IndustryAutocompleteAdapter(Activity, autocomplete_Click);
-            RecyclerView.LayoutManager linearLayoutManager2 = new LinearLayoutManager(this.Activity);
-            autocompleteList.SetLayoutManager(linearLayoutManager2);
+            RecyclerView.LayoutManager autocompleteLayoutManager = new LinearLayoutManager(this.Activity);
+            autocompleteList.SetLayoutManager(autocompleteLayoutManager);
             autocompleteList.SetAdapter(autocompleteAdapter);
 
             return view;
@@ -159,20 +159,20 @@ namespace Conference.Screens.Fragments
             try {
                 var data = await delegateService.GetPeopleAsync_WithIndustries();
                 var user = data.Where(x => x.Delegate.IsCurrentUser).FirstOrDefault();
-                var industry = await delegateIndustryService.IndustryRepo.GetItemsAsync();
+                var industries = await delegateIndustryService.IndustryRepo.GetItemsAsync();
 
                 // With no current user in the data, userImInterestedIn keeps its previous value,
                 // which is null on the first load.
                 if (user != null) {
-                    var usersIndustry = await delegateIndustryService.GetDelegateIndustries(user.Delegate.DelegateID, Shared.Model.DelegateIndustryType.IamInterestedIn);
-                    userImInterestedIn = usersIndustry.Select(x => x.IndustryID).ToList();
+                    var userIndustries = await delegateIndustryService.GetDelegateIndustries(user.Delegate.DelegateID, Shared.Model.DelegateIndustryType.IamInterestedIn);
+                    userImInterestedIn = userIndustries.Select(x => x.IndustryID).ToList();
                     // The current user is removed so only other delegates are listed; their
                     // interests still drive the default filter.
                     data.Remove(user);
                 }
 
                 industryAdapter.Items = data;
-                autocompleteAdapter.Items = industry;
+                autocompleteAdapter.Items = industries;
 
                 // Reapplies whichever filter is active to the freshly loaded items.
                 FilterData();

@@ -211,14 +211,14 @@ namespace Conference.Screens.Fragments
 
         private void etStartTime_Click(object sender, EventArgs e)
         {
-            TimePickerFragment dateFragment = null;
+            TimePickerFragment timeFragment = null;
             var date = GetStartDate();
             if (date != null)
-                dateFragment = TimePickerFragment.NewInstance(date.Value.FromDateTimeToUnixTime(true));
+                timeFragment = TimePickerFragment.NewInstance(date.Value.FromDateTimeToUnixTime(true));
             else
-                dateFragment = TimePickerFragment.NewInstance();
-            dateFragment.Show(Activity.SupportFragmentManager, "timepicker");
-            dateFragment.OnTimePicked += startTimeFragment_OnTimePicked;
+                timeFragment = TimePickerFragment.NewInstance();
+            timeFragment.Show(Activity.SupportFragmentManager, "timepicker");
+            timeFragment.OnTimePicked += startTimeFragment_OnTimePicked;
         }
 
         private void startTimeFragment_OnTimePicked(int hour, int minute)
@@ -238,14 +238,14 @@ namespace Conference.Screens.Fragments
 
         private void etEndTime_Click(object sender, EventArgs e)
         {
-            TimePickerFragment dateFragment = null;
+            TimePickerFragment timeFragment = null;
             var date = GetEndDate();
             if (date != null)
-                dateFragment = TimePickerFragment.NewInstance(date.Value.FromDateTimeToUnixTime(true));
+                timeFragment = TimePickerFragment.NewInstance(date.Value.FromDateTimeToUnixTime(true));
             else
-                dateFragment = TimePickerFragment.NewInstance();
-            dateFragment.Show(Activity.SupportFragmentManager, "timepicker");
-            dateFragment.OnTimePicked += endTimeFragment_OnTimePicked;
+                timeFragment = TimePickerFragment.NewInstance();
+            timeFragment.Show(Activity.SupportFragmentManager, "timepicker");
+            timeFragment.OnTimePicked += endTimeFragment_OnTimePicked;
         }
 
         private void endTimeFragment_OnTimePicked(int hour, int minute)
@@ -265,8 +265,8 @@ namespace Conference.Screens.Fragments
 
         private void acPerson_ItemClick(object sender, AdapterView.ItemClickEventArgs e)
         {
-            var personName = acPerson.Adapter as PersonAutocompleteAdapter;
-            selectedPerson = personName.Matches[e.Position];
+            var personAdapter = acPerson.Adapter as PersonAutocompleteAdapter;
+            selectedPerson = personAdapter.Matches[e.Position];
         }
         
         public override void OnActivityCreated(Bundle savedInstanceState)
@@ -525,11 +525,11 @@ namespace Conference.Screens.Fragments
             if (isOverlapping)
             {
                 ProgressBarActivity?.HideProgressBar();
-                var dp = AlertDialogFragment.NewInstance(GetString(Resource.String.alert_event_overlapping_title), GetString(Resource.String.alert_event_overlapping_description), null, false);
+                var dialog = AlertDialogFragment.NewInstance(GetString(Resource.String.alert_event_overlapping_title), GetString(Resource.String.alert_event_overlapping_description), null, false);
                 // On overlap, saving waits until the user confirms in the dialog. The progress bar
                 // is hidden while the dialog is shown.
-                dp.OnPositive += async () => await SaveMeetingAsync(schedule);
-                dp.Show(Activity.SupportFragmentManager, "dialog");
+                dialog.OnPositive += async () => await SaveMeetingAsync(schedule);
+                dialog.Show(Activity.SupportFragmentManager, "dialog");
             }
             else
             {
