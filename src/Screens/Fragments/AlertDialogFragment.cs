@@ -52,8 +52,7 @@ namespace Conference.Screens.Fragments
             {
                 args.PutString(BUTTON_CANCEL, btnCancel);
             }
-            var dialog = new AlertDialogFragment() { Arguments = args };
-            return dialog;
+            return new AlertDialogFragment() { Arguments = args };
         }
 
         public override void OnCreate(Bundle savedInstanceState)

@@ -42,7 +42,7 @@ namespace Conference.Screens.Fragments
         {
             base.OnCreate(savedInstanceState);
             HasOptionsMenu = true;
-            messageService = new MessageService((IConnectivity)ConnectivityHelper);
+            messageService = new MessageService(ConnectivityHelper);
             messageViewReceiver = new MessageViewReceiver();
 
             LogVisit(ModuleType.Message);
@@ -114,7 +114,7 @@ namespace Conference.Screens.Fragments
         {
            // Reloads without the progress bar so an incoming message refreshes the list quietly;
            // the callback reports success without waiting for the reload.
-           LoadDataAsync(false).Forget(); ;
+           LoadDataAsync(false).Forget();
             completion?.Invoke(true);
         }
 

@@ -48,8 +48,7 @@ namespace Conference.Screens.Fragments
 
 			// DatePickerDialog takes a zero-based month, so a DateTime month of 3 (March) is
 			// passed as 2.
-			var dialog = new DatePickerDialog(Activity, this, date.Year, date.Month - 1, date.Day);
-			return dialog;
+			return new DatePickerDialog(Activity, this, date.Year, date.Month - 1, date.Day);
 		}
 
         public override void OnCreate(Bundle savedInstanceState)

@@ -263,7 +263,7 @@ namespace Conference.Screens.Fragments
             AppCompatCheckBox chbYes = new AppCompatCheckBox(Activity);
             chbYes.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             chbYes.SetButtonDrawable(ContextCompat.GetDrawable(Context, Resource.Drawable.icon_yes_no_green));
-            chbYes.SupportButtonTintList = GetCheckedColorStateList((int)checkedColor, (int)defaultColor);
+            chbYes.SupportButtonTintList = GetCheckedColorStateList(checkedColor, defaultColor);
 
             chbYes.Gravity = (GravityFlags.Center);
             chbYes.CheckedChange += chbYes_CheckedChange;
@@ -282,7 +282,7 @@ namespace Conference.Screens.Fragments
             AppCompatCheckBox chbNo = new AppCompatCheckBox(Activity);
             chbNo.LayoutParameters = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
             chbNo.SetButtonDrawable(ContextCompat.GetDrawable(Context, Resource.Drawable.icon_yes_no_red));
-            chbNo.SupportButtonTintList = GetCheckedColorStateList((int)checkedColor, (int)defaultColor);
+            chbNo.SupportButtonTintList = GetCheckedColorStateList(checkedColor, defaultColor);
 
             chbNo.Gravity = GravityFlags.Center;
             chbNo.CheckedChange += chbNo_CheckedChange;

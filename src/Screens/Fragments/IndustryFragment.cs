@@ -111,8 +111,7 @@ namespace Conference.Screens.Fragments
         void autocomplete_Click(object sender, EventArgs e) {
             var position = autocompleteList.GetChildPosition((View)sender);
             var item = autocompleteAdapter.Items[position];
-            var itemID = item.IndustryID;
-            industry_Click(itemID);
+            industry_Click(item.IndustryID);
         }
 
         void industry_Click(int industryID) {
@@ -130,7 +129,7 @@ namespace Conference.Screens.Fragments
                 this.selectedIndustry = autocompleteAdapter.GetIndustryByID(industryID.Value);
             }
             if (searchMenuItem.ActionView is global::Android.Widget.SearchView) {
-                var searchView = (View)(global::Android.Widget.SearchView)searchMenuItem.ActionView;
+                var searchView = (global::Android.Widget.SearchView)searchMenuItem.ActionView;
                 // The inner text field of the platform SearchView is found through its framework
                 // resource id.
                 int id = searchView.Context.Resources.GetIdentifier("android:id/search_src_text", null, null);

@@ -22,8 +22,7 @@ namespace Conference.Screens.Fragments
 
         public static Fragment NewInstance()
         {
-            var fragment = new MapFragment();
-            return fragment;
+            return new MapFragment();
         }
 
         /// <summary>
@@ -32,8 +31,7 @@ namespace Conference.Screens.Fragments
         /// </summary>
         public static Fragment NewInstance(int userID, string name, PositionViewModel position)
         {
-            var fragment = new MapFragment();
-            return fragment;
+            return new MapFragment();
         }
 
         public override void OnCreate(Bundle savedInstanceState)

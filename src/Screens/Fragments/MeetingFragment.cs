@@ -498,8 +498,7 @@ namespace Conference.Screens.Fragments
                 schedule = new Schedule();
             else
             {
-                var find = await scheduleService.ScheduleRepo.FindAsync(scheduleID);
-                schedule = find;
+                schedule = await scheduleService.ScheduleRepo.FindAsync(scheduleID);
             }
 
             // Both values are non-null here because IsValid has just parsed the same date and time

@@ -48,8 +48,7 @@ namespace Conference.Screens.Fragments
         {
             var bundle = new Bundle();
             bundle.PutInt(ORIGINAL_MESSAGE_ID, originalMessageId);
-            var fragment = new MessageListFragment { Arguments = bundle };
-            return fragment;
+            return new MessageListFragment { Arguments = bundle };
         }
 
         public override void OnCreate(Bundle savedInstanceState)
