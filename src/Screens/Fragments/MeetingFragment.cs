@@ -229,7 +229,7 @@ namespace Conference.Screens.Fragments
             DateFrom = DateFrom.Date.AddHours(hour).AddMinutes(minute);
             if (DateFrom > DateTo)
             {
-                DateTo = DateFrom.AddMinutes(30);
+                DateTo = DateFrom.AddMinutes(defaultMeetingLengthInMinutes);
                 etEndTime.Text = DateTo.ToShortTimeFormat();
             }
             etStartTime.Text = DateFrom.ToShortTimeFormat();
@@ -256,7 +256,7 @@ namespace Conference.Screens.Fragments
             DateTo = DateTo.Date.AddHours(hour).AddMinutes(minute);
             if (DateFrom > DateTo)
             {
-                DateFrom = DateTo.AddMinutes(-30);
+                DateFrom = DateTo.AddMinutes(-defaultMeetingLengthInMinutes);
                 etStartTime.Text = DateFrom.ToShortTimeFormat();
             }
             etEndTime.Text = DateTo.ToShortTimeFormat();
