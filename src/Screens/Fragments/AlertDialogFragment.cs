@@ -71,11 +71,11 @@ namespace Conference.Screens.Fragments
 
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {
-            var rv = base.OnCreateDialog(savedInstanceState);
+            var dialog = base.OnCreateDialog(savedInstanceState);
             // Must run before the dialog content is set, which is why it happens here and not in
             // OnCreateView.
-            rv.Window.RequestFeature(WindowFeatures.NoTitle);
-            return rv;
+            dialog.Window.RequestFeature(WindowFeatures.NoTitle);
+            return dialog;
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
