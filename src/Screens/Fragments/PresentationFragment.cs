@@ -85,7 +85,7 @@ namespace Conference.Screens.Fragments
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-            FragmentActivity?.SetSelected(2131558533, MenuType.Agenda);
+            FragmentActivity?.SetSelected(Resource.String.menuAgenda, MenuType.Agenda);
             presentationService = new PresentationService(ConnectivityHelper);
             delegateService = new DelegateService(ConnectivityHelper);
             noteService = new NoteService(ConnectivityHelper);
@@ -128,7 +128,7 @@ namespace Conference.Screens.Fragments
             btnPoll.SetTopDrawable(Resource.Drawable.ic_poll, Resource.Color.primary);
 
             btnLocation = view.FindViewById<ImageButton>(Resource.Id.btnLocation);
-            btnLocation.SetImageDrawable(Resources.GetTintedDrawable(Activity, Resource.Drawable.ic_location, 2131034278));
+            btnLocation.SetImageDrawable(Resources.GetTintedDrawable(Activity, Resource.Drawable.ic_location, Resource.Color.primary));
 
             notePanel = view.FindViewById<LinearLayout>(Resource.Id.notePanel);
             txtNote = view.FindViewById<TextView>(Resource.Id.txtNote);
@@ -381,7 +381,7 @@ namespace Conference.Screens.Fragments
                 {
                     // Before the add dialog appears, this awaits an overlap check against the
                     // existing schedule.
-                    alert = AlertDialogFragment.NewInstance(await GetAddMessageAsync(presentation), GetString(2131558716), null, false);
+                    alert = AlertDialogFragment.NewInstance(await GetAddMessageAsync(presentation), GetString(Resource.String.program_AlertDialogAddTitle), null, false);
                 }
             }
 

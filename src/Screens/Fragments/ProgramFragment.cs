@@ -132,7 +132,7 @@ namespace Conference.Screens.Fragments
             }
             else
             {
-                alert = AlertDialogFragment.NewInstance(await GetAddMessageAsync(presentation), GetString(2131558716), null, false);
+                alert = AlertDialogFragment.NewInstance(await GetAddMessageAsync(presentation), GetString(Resource.String.program_AlertDialogAddTitle), null, false);
             }
 
             // As on the detail screen, a failure is shown and logged, and the button animates
