@@ -24,7 +24,7 @@ namespace Conference.Screens.Fragments
 		/// <summary>
 		/// Bundle key shared by NewInstance and OnCreate; both must use the same string.
 		/// </summary>
-		const string SPONSOR = "SponsorID";
+		const string SPONSOR_ID = "SponsorID";
 		int sponsorID;
 
 		Sponsor sponsor;
@@ -60,7 +60,7 @@ namespace Conference.Screens.Fragments
         public static SponsorFragment NewInstance(int sponsorId)
 		{
 			Bundle bundle = new Bundle();
-			bundle.PutInt(SPONSOR, sponsorId);
+			bundle.PutInt(SPONSOR_ID, sponsorId);
 
 			return new SponsorFragment { Arguments = bundle };
 		}
@@ -75,7 +75,7 @@ namespace Conference.Screens.Fragments
 			// Without arguments, or without the key, sponsorID stays 0 and that ID is what gets
 			// requested.
 			if (Arguments != null)
-				sponsorID = Arguments.GetInt(SPONSOR, 0);
+				sponsorID = Arguments.GetInt(SPONSOR_ID, 0);
 		}
 
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

@@ -138,9 +138,9 @@ namespace Conference.Screens.Fragments
 			int itemPosition = sponsorList.GetChildAdapterPosition((View)sender);
 			var sponsor = sponsorAdapter.Items[itemPosition];
 
-			var sponsorActivity = SponsorFragment.NewInstance(sponsor.SponsorID);
+			var sponsorFragment = SponsorFragment.NewInstance(sponsor.SponsorID);
 
-			FragmentActivity?.StartFragment(sponsorActivity);
+			FragmentActivity?.StartFragment(sponsorFragment);
 		}
 
         /// <summary>

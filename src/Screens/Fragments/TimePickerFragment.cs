@@ -31,17 +31,17 @@ namespace Conference.Screens.Fragments
 
         public override Dialog OnCreateDialog(Bundle savedInstanceState)
         {
-            var val = DateTime.Now;
+            var time = DateTime.Now;
             if (Arguments != null)
             {
                 var timeUnix = Arguments.GetLong(TIME, 0);
                 // 0 means "no time given", so the dialog falls back to the current time.
                 if (timeUnix != 0L)
-                    val = timeUnix.FromUnixToDateTime(true);
+                    time = timeUnix.FromUnixToDateTime(true);
             }
             
             // The last argument selects the 24-hour layout.
-            return new TimePickerDialog(Activity, this, val.Hour, val.Minute, true);
+            return new TimePickerDialog(Activity, this, time.Hour, time.Minute, true);
         }
 
         public delegate void TimeSetEventHandler(int hour, int minute);

@@ -63,7 +63,7 @@ namespace Conference.Screens.Fragments
         private DelegateTagService delegateTagService;
         private DelegateIndustryService delegateIndustryService;
         private User user;
-        private int requestPermissions = 1;
+        private int permissionsRequestCode = 1;
         private string cameraPermission = Android.Manifest.Permission.Camera;
         private string externalStoragePermission = Android.Manifest.Permission.WriteExternalStorage;
 
@@ -120,9 +120,9 @@ namespace Conference.Screens.Fragments
             }
             else
             {
-                // Both permissions are requested together under the requestPermissions code, which
+                // Both permissions are requested together under permissionsRequestCode, which
                 // OnRequestPermissionsResult matches on.
-                RequestPermissions(new[] { cameraPermission, externalStoragePermission }, requestPermissions);
+                RequestPermissions(new[] { cameraPermission, externalStoragePermission }, permissionsRequestCode);
             }
         }
 
@@ -152,7 +152,7 @@ namespace Conference.Screens.Fragments
         public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
         {
             base.OnRequestPermissionsResult(requestCode, permissions, grantResults);
-            if (requestCode == requestPermissions)
+            if (requestCode == permissionsRequestCode)
             {
                 if (grantResults.Length > 0)
                 {
