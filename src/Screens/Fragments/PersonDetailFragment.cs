@@ -61,8 +61,7 @@ namespace Conference.Screens.Fragments
         {
             var bundle = new Bundle();
             bundle.PutInt(DELEGATE_ID, delegateId);
-            var fragment = new PersonDetailFragment { Arguments = bundle };
-            return fragment;
+            return new PersonDetailFragment { Arguments = bundle };
         }
 
         public override void OnCreate(Bundle savedInstanceState)

@@ -78,8 +78,7 @@ namespace Conference.Screens.Fragments
             var bundle = new Bundle();
             bundle.PutInt(PRESENTATION_ID, presentationId);
 
-            var fragment = new PresentationFragment { Arguments = bundle };
-            return fragment;
+            return new PresentationFragment { Arguments = bundle };
         }
 
         public override void OnCreate(Bundle savedInstanceState)

@@ -34,8 +34,7 @@ namespace Conference.Screens.Fragments
             var bundle = new Bundle();
             bundle.PutIntArray(PRESENTATIONS, presentations);
 
-            var fragment = new ProgramFragment { Arguments = bundle };
-            return fragment;
+            return new ProgramFragment { Arguments = bundle };
         }
 
         public override void OnCreate(Bundle savedInstanceState)
